@@ -1,0 +1,10 @@
+namespace SOLSALIA.Metering.DRATEVEX.Dvs74
+{
+    public enum TariffConfig
+    {
+        NotActive,
+        Import,
+        Export,
+        ImportAndExport
+    }
+}

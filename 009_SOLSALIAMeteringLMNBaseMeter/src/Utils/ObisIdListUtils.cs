@@ -1,0 +1,66 @@
+namespace SOLSALIA.Metering.LMN.BaseMeter.Utils
+{
+    using System.Collections.Generic;
+    using System.IO;
+    using SOLSALIA.Metering.Obis;
+
+    public static class ObisIdListUtils
+    {
+        private static int RegisterCount = 20;
+
+        public static byte[] Serialize(IList<ObisId> ids)
+        {
+            var stream = new MemoryStream();
+            var writer = new BinaryWriter(stream);
+
+            for (int count = 0; count < RegisterCount; count++)
+            {
+                /*
+                 * 6 byte register id
+                 * 1 byte cosem class
+                 */
+                if (count < ids.Count)
+                {
+                    writer.Write(ids[count].ToArray());
+                    writer.Write((byte)0);
+                }
+                else
+                {
+                    writer.Write(new byte[6]);
+                    writer.Write((byte)0);
+                }
+            }
+
+            // 1 byte
+            writer.Write((byte)ids.Count);
+            return stream.ToArray();
+        }
+
+        public static List<ObisId> Deserialize(byte[] data)
+        {
+            if ((data == null) || (data.Length != (7 * RegisterCount) + 1))
+            {
+                return new List<ObisId>();
+            }
+
+            var list = new List<ObisId>();
+            var reader = new BinaryReader(new MemoryStream(data));
+
+            for (int count = 0; count < RegisterCount; count++)
+            {
+                list.Add(new ObisId(reader.ReadBytes(6)));
+                reader.ReadByte();
+            }
+
+            byte ids = reader.ReadByte();
+
+            // remove all but
+            if (ids < RegisterCount)
+            {
+                list.RemoveRange(ids, RegisterCount - ids);
+            }
+
+            return list;
+        }
+    }
+}

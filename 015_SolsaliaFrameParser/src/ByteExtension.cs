@@ -1,0 +1,24 @@
+using System;
+using LoRaLib;
+using Serilog;
+using Serilog.Core;
+
+namespace SolsaliaFrameParser
+{
+    static class ByteExtension
+    {
+        public static int ConvertToInt(this byte[] input, int len = 4)
+        {
+            if (input.Length < len) throw new ArgumentOutOfRangeException();
+            int retVal = 0;
+            int i = 0;
+            for (int j = 0; j < len; j++)
+            {
+                retVal |= input[i++] << (j * 8);
+            }
+
+            return retVal;
+        }
+   }
+
+}

@@ -1,0 +1,14 @@
+namespace LoRaLib.Mac.Commands
+{
+    public class RxParamSetupRes : MacCommand
+    {
+        public RxParamSetupRes()
+            : base(new byte[]{5})
+        {
+        }
+
+        public RxParamSetupRes(System.Collections.Generic.IEnumerable<byte> buffer) : base(buffer)
+        {
+        }
+    }
+}

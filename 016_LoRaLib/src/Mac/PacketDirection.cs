@@ -1,0 +1,8 @@
+namespace LoRaLib.Mac
+{
+    public enum PacketDirection : byte
+    {
+        Uplink = 0,
+        Downlink = 1
+    }
+}

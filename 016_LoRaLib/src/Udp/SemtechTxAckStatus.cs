@@ -1,0 +1,18 @@
+using Newtonsoft.Json;
+
+namespace LoRaLib.Udp
+{
+    [JsonObject(Title = "txpk_ack")]
+    public class SemtechTxAckStatus
+    {
+        public string Error { get; set; }
+
+        public SemtechTxAckStatus ErrorStatus
+        {
+            get
+            {
+                return Error.ParseEnum<SemtechTxAckStatus>();
+            }
+        }
+    }
+}
