@@ -1,7 +1,6 @@
 using SOLSALIA.Common.Units;
 using SOLSALIA.Metering.Obis;
 using SOLSALIA.Metering.Sml.Exceptions;
-using SOLSALIA.Metering.Sml.MetaTypes;
 using SOLSALIA.Metering.Sml.Streams;
 
 namespace SOLSALIA.Metering.Sml.ComplexTypes

@@ -1,5 +1,4 @@
 using SOLSALIA.Metering.Sml.Exceptions;
-using SOLSALIA.Metering.Sml.MetaTypes;
 using SOLSALIA.Metering.Sml.Streams;
 using System.Collections.Generic;
 

@@ -51,7 +51,7 @@ namespace SOLSALIA.Metering.Sml.Messages
             ServerId = reader.ReadOctetstring(false);
             Username = reader.ReadString();
             Password = reader.ReadString();
-            TreePath = reader.ReadObisIdList();
+            treePath = reader.ReadByteArrayList();
             Tree = reader.ReadTree();
         }
 

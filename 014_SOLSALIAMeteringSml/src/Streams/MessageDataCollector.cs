@@ -31,8 +31,9 @@ namespace SOLSALIA.Metering.Sml.Streams
                 return null;
             }
 
-            messageData.Position = 0;
-            return messageData;
+            var data = new MemoryStream(messageData.ToArray(), 0, (int)messageData.Position);
+            messageData.SetLength(0);
+            return data;
         }
 
         public bool Read()

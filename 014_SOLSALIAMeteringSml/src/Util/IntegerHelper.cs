@@ -141,7 +141,7 @@ namespace SOLSALIA.Metering.Sml.Util
             {
                 return 1;
             }
-            else if ((value & 0xff00) != 0)
+            else if ((value & 0xff80) != 0)
             {
                 return 2;
             }
