@@ -25,7 +25,7 @@ namespace SOLSALIA.Common.XModem
 
                 var blockRepeats = 0;
                 var block = 0;
-                var totalBlocks = data.Length / 1024;
+                var totalBlocks = (data.Length + 1023) / 1024;
                 while (block * 1024 < data.Length)
                 {
                     ProgressHandler?.Invoke(this, new FirmwareTransferProgressEventArgs(block, totalBlocks));
