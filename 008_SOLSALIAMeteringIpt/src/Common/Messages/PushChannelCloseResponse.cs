@@ -1,0 +1,6 @@
+namespace SOLSALIA.Metering.Ipt.Common.Messages
+{
+    public class PushChannelCloseResponse
+    {
+    }
+}

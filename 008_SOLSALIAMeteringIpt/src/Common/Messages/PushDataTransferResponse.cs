@@ -1,0 +1,7 @@
+namespace SOLSALIA.Metering.Ipt.Common.Messages
+{
+    public class PushDataTransferResponse
+    {
+        public PushDataTransferResponseTag Response { get; set; }
+    }
+}
