@@ -155,6 +155,16 @@ namespace LoRaLib
             return value;
         }
 
+        public static bool IsBitSet(this byte value, int bit)
+        {
+            return (value & (1 << bit)) != 0;
+        }
+
+        public static byte SetOrUnsetBit(this byte value, bool set, int bit)
+        {
+            return set ? (byte)(value | (1 << bit)) : (byte)(value & ~(1 << bit));
+        }
+
         public static byte[] ConvertToBytes(this ushort input)
         {
             var bytes = new byte[2];
@@ -163,7 +173,7 @@ namespace LoRaLib
             return bytes;
         }
 
-        public static uint ConvertToUshort(this byte[] input)
+        public static ushort ConvertToUshort(this byte[] input)
         {
             if (input.Length != 2)
             {

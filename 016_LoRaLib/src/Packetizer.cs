@@ -87,7 +87,7 @@ namespace LoRaLib
                     4 + // phyPayload.MacPayload.Fhdr.DeviceAddress
                     1 + //phyPayload.MacPayload.Fhdr.FCtrl
                     2 + //phyPayload.MacPayload.Fhdr.FCnt
-                    1 + //phyPayload.MacPayload.FPort
+                    (phyPayload.MacPayload.FPort != null ? 1 : 0) + //phyPayload.MacPayload.FPort
                     phyPayload.MacPayload.Fhdr.FOptsLen + // Frame Options length
                     4 //MIC length
                 ];
@@ -298,10 +298,11 @@ namespace LoRaLib
                             phyPayload.MacPayload.FrmPayload[i] = rawPacketBytes[pos++];
                         }
 
-                        if (appSKey != null)
+                        var decryptKey = phyPayload.MacPayload.FPort == 0 ? nwkSkey : appSKey;
+                        if (decryptKey != null)
                         {
                             var mp = phyPayload.MacPayload;
-                            mp.FrmPayloadPlain = Decrypt(mp.FrmPayload, appSKey, mp.Fhdr.DeviceAddress,
+                            mp.FrmPayloadPlain = Decrypt(mp.FrmPayload, decryptKey, mp.Fhdr.DeviceAddress,
                                 DetectDirection(phyPayload.MessageType),
                                 mp.Fhdr.FCnt);
                             mp.FrmPayloadString = System.Text.Encoding.ASCII.GetString(mp.FrmPayloadPlain);
@@ -407,7 +408,7 @@ namespace LoRaLib
                         else
                         {
                             // ans - uplink
-                            ret.Add(new RxParamSetupRes(TakeCommand(mcl, 1)));
+                            ret.Add(new RxParamSetupRes(TakeCommand(mcl, 2)));
                         }
 
                         break;
@@ -415,7 +416,7 @@ namespace LoRaLib
                         if (dir == PacketDirection.Downlink)
                         {
                             // req - downlink
-                            ret.Add(new DevStatusReq(mcl));
+                            ret.Add(new DevStatusReq(TakeCommand(mcl, 1)));
                         }
                         else
                         {
@@ -503,7 +504,7 @@ namespace LoRaLib
 
         public static SemtechRxpk[] DeserializeRxpkFromUdpFrame(UdpFrame udpFrame)
         {
-            if (udpFrame.MessageId != UdpMessageType.PushData)
+            if (udpFrame.MessageId != MessageId.PushData)
             {
                 Log.Warning("Udp frame is not of type PushData");
                 return null;

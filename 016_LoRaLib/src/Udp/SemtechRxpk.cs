@@ -21,7 +21,7 @@ namespace LoRaLib.Udp
         [JsonProperty(PropertyName = "rfch")]
         public uint RfChain { get; set; }
 
-        [JsonProperty(PropertyName = "SemtechStat")]
+        [JsonProperty(PropertyName = "stat")]
         public sbyte CrcStatus { get; set; }
 
         [JsonProperty(PropertyName = "modu")]

@@ -7,11 +7,11 @@ namespace LoRaLib.Udp
     {
         public string Error { get; set; }
 
-        public SemtechTxAckStatus ErrorStatus
+        public TxpkAckErrorType ErrorStatus
         {
             get
             {
-                return Error.ParseEnum<SemtechTxAckStatus>();
+                return Error.ParseEnum<TxpkAckErrorType>();
             }
         }
     }

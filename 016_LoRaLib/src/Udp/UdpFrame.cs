@@ -12,12 +12,13 @@ namespace LoRaLib.Udp
 
         public UdpFrame(byte[] data)
         {
-            if (data?.Length < 3)
+            if (data?.Length < 4)
             {
                 throw new ArgumentException(nameof(data));
             }
 
             this.buffer = data;
+            this.RandomToken = (ushort)((data[1] << 8) | data[2]);
             this.CreatedAt = DateTime.UtcNow;
         }
 

@@ -5,6 +5,7 @@ namespace LoRaLib.Mac.Commands
         public NewChannelRes()
         {
             Buffer = new byte[2];
+            Cid = MacCommandId.NewChannel;
         }
 
         public NewChannelRes(System.Collections.Generic.IEnumerable<byte> buffer) : base(buffer)
