@@ -98,7 +98,7 @@ namespace SOLSALIA.Metering.MBus
                     shiftLength += 4;
                     tariff |= (uint)((input[start + shift] & 0x30) >> 4) << shiftTariff;
                     shiftTariff += 2;
-                    deviceUnit |= (uint)(input[start + shift] & 0x40) >> 5 << shift;
+                    deviceUnit |= (uint)(input[start + shift] & 0x40) >> 6 << (shift - 1);
                 } while ((input[start + shift++] & 0x80) != 0);
                 result += shift - 1;
             }

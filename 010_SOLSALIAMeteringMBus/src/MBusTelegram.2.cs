@@ -356,6 +356,11 @@ namespace SOLSALIA.Metering.MBus
     public enum MBusStatus : byte
     {
         /// <summary>
+        ///     No error
+        /// </summary>
+        Ok = 0,
+
+        /// <summary>
         ///     Counter 1 and 2 are ignored (coded signed binary)
         /// </summary>
         Counter1And2CodedSignedBinary = 0x01,

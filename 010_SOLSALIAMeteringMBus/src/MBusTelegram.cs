@@ -215,10 +215,10 @@ namespace SOLSALIA.Metering.MBus
             try
             {
                 this.TelegramFormat = CheckTelegramFormat(data);
+                rawData = data.ToArray();
                 switch (TelegramFormat)
                 {
                     case MBus.TelegramFormat.LongFrame:
-                        rawData = data.ToArray();
                         return ParseLongFrame(rawData);
                     case MBus.TelegramFormat.Invalid:
                         return false;

@@ -24,11 +24,11 @@ namespace SOLSALIA.Metering.MBus
 
                 // this mapping must be placed before the 'GasEnergy...' mappings, since some combinations depend on the UpdateMediumId argument value.
                 new VifMappingItem(ObisOms.PowerEnergyFlowAverageCurrentValue, Unit.Watt, 0x28, 0x07, -3, true),
-                new VifMappingItem(ObisOms.FlowTemperature, Unit.Celsius, 0x58, 0x03, -3, true),
-                new VifMappingItem(ObisOms.ReturnTemperature, Unit.Celsius, 0x5C, 0x03, -3, true),
+                new VifMappingItem(ObisOms.FlowTemperature, Unit.DegreeCelsius, 0x58, 0x03, -3, true),
+                new VifMappingItem(ObisOms.ReturnTemperature, Unit.DegreeCelsius, 0x5C, 0x03, -3, true),
                 new VifMappingItem(ObisOms.ActualityDuration, default(Unit), 0x74, 0x3, 0),
                 new VifMappingItem(ObisOms.PowerEnergyFlowAverageCurrentValue, Unit.JoulePerHour, 0x30, 0x7, 0, true),
-                new VifMappingItem(ObisOms.FlowRateAverageCurrentValue, Unit.CubicMeterPerHour, 0x38, 0x07, -3, true),
+                new VifMappingItem(ObisOms.FlowRateAverageCurrentValue, Unit.CubicMeterPerHourUncorrected, 0x38, 0x07, -3, true),
 
                 new VifMappingItem(ObisOms.GasVolumeMeasuringConditionsForwardAbsolute,Unit.CubicMeter, 0x903A, 0x07 << 8, -6),
                 new VifMappingItem(ObisOms.GasVolumeMeasuringConditionsForwardAbsolute, Unit.CubicMeter, 0x90FD3A, 0x7 << 16, -3),
@@ -39,7 +39,7 @@ namespace SOLSALIA.Metering.MBus
                 new VifMappingItem(ObisOms.GasFlowRateAtMeasuringConditionsAveragingPeriod1, Unit.CubicMeterPerHourCorrected, 0xb83a, 0x07 << 8, -6),
                 new VifMappingItem(ObisOms.GasFlowRateTemperatureConvertedAveragingPeriod1, Unit.CubicMeterPerHourCorrected, 0x38, 0x07, -6),
                 new VifMappingItem(ObisOms.GasFlowRateAtBaseConditionsAveragingPeriod1, Unit.CubicMeterPerHourCorrected, 0xb83e, 0x07 << 8, -6),
-                new VifMappingItem(ObisOms.GasDefinedTemperatureAbsoluteAtBaseConditions, Unit.Celsius, 0xd83e, 0x03 << 8, -3),
+                new VifMappingItem(ObisOms.GasDefinedTemperatureAbsoluteAtBaseConditions, Unit.DegreeCelsius, 0xd83e, 0x03 << 8, -3),
                 new VifMappingItem(ObisOms.GasDefinedPressureAbsoluteAtBaseConditions, Unit.Bar, 0xe83e, 0x3 << 8, -3),
                 new VifMappingItem(ObisOms.GasDefinedPressureAbsoluteAtBaseConditions, Unit.Bar, 0xe8f33e, 0x3 << 16, -6),
 
@@ -66,8 +66,8 @@ namespace SOLSALIA.Metering.MBus
                 new VifMappingItem(ObisOms.HeatVolumeAccumulatedTotalSetDate, Unit.CubicMeterCorrected, StorageNumberMatchingMode.SetDateValue, 0x0010, 0x0007, -6),
                 new VifMappingItem(ObisOms.HeatVolumeAccumulatedTotalSetDate, Unit.CubicMeterCorrected, StorageNumberMatchingMode.SetDateValue, 0x907D, 0x0007 << 8, -3),
 
-                new VifMappingItem(ObisOms.HcaUnratedIntegralCurrentValue, Unit.Count, StorageNumberMatchingMode.CurrentValue, 0x6E, 0x00, 0x00),
-                new VifMappingItem(ObisOms.HcaUnratedIntegralSetDateValue, Unit.Count, StorageNumberMatchingMode.SetDateValue, 0x6E, 0x00, 0x00),
+                new VifMappingItem(ObisOms.HcaUnratedIntegralCurrentValue, Unit.UnitlessOrCount, StorageNumberMatchingMode.CurrentValue, 0x6E, 0x00, 0x00),
+                new VifMappingItem(ObisOms.HcaUnratedIntegralSetDateValue, Unit.UnitlessOrCount, StorageNumberMatchingMode.SetDateValue, 0x6E, 0x00, 0x00),
                 new VifMappingItem(ObisOms.ColdWaterVolumeAccumulatedTotalCurrentValue, Unit.CubicMeter, StorageNumberMatchingMode.CurrentValue, 0x0010, 0x07, -6),
                 new VifMappingItem(ObisOms.ColdWaterVolumeAccumulatedTotalCurrentValue, Unit.CubicMeter, StorageNumberMatchingMode.CurrentValue, 0x907D, 0x0007 << 8, -3),
                 new VifMappingItem(ObisOms.ColdWaterVolumeAccumulatedTotalSetDateValue, Unit.CubicMeter, StorageNumberMatchingMode.SetDateValue, 0x0010, 0x07, -6),

@@ -29,7 +29,7 @@ namespace SOLSALIA.Metering.MBus.OMS
     ///     OMS Authentification and Fragmentation header (AFL)
     ///     Note: Authentification only
     /// </summary>
-    public class AflHeader : IFrameHeader
+    public class AuthenticationLayerHeader : IFrameHeader
     {
         /// <summary>
         ///     Gets/sets the message control field

@@ -50,7 +50,7 @@ namespace SOLSALIA.Metering.MBus.OMS
     /// <summary>
     ///     OMS expanded Link layerEXLL header (EXLL) (2013 Standard EN 13757-4:2013)
     /// </summary>
-    public class EllHeader
+    public class ExpandedLinkLayerHeader
     {
         /// <summary>
         ///     Gets or sets the header type

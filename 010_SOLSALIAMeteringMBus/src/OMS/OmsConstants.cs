@@ -29,7 +29,7 @@ namespace SOLSALIA.Metering.MBus.OMS
         ///     Security mode 13 defined in the companion standard. This security mode is used within the company specific standards. <br />
         ///     This means the field is interpreted on the receiver side only (e.g. MUC).
         /// </summary>
-        Mode13 = 0x08,
+        Mode13 = 0x0D,
     }
 
     /// <summary>

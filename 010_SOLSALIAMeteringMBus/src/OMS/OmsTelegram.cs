@@ -293,7 +293,7 @@ namespace SOLSALIA.Metering.MBus.OMS
             Array.Copy(transportLayer.HeaderData, 0, allRawData, index, transportLayer.HeaderData.Length);
             Array.Copy(transportLayer.Data, 0, allRawData, index + transportLayer.HeaderData.Length, transportLayer.Data.Length);
 
-            var initialCounter = new[]
+            var initialCounter = new byte[]
                 {
                     (byte)0x01,
                     authentificationFragmentationLayer.MessageCounter[0],
@@ -489,7 +489,7 @@ namespace SOLSALIA.Metering.MBus.OMS
                 }
 
                 start2 += count;
-                if (vdb.Type == TypeLength.NoData)
+                if (vdb.DataInfoField.TypeLength == TypeLength.NoData)
                 {
                     continue;
                 }
