@@ -35,5 +35,14 @@ namespace SOLSALIA.Metering.Base.Data
     LinearReplacementValue = 0x01000000,    // Linear replaced value (DIN standard EN 13757-3:2013)
 
     SignatureError         = 0x10000000,    // Device has recognized a signature error with this value
+
+    NoError                = 0x00000000,
+    Valid                  = 0x00000080,
+    NotValid               = 0x00200000,
+    BackupReplacementValue = 0x00400000,
+    NotValidFrom           = 0x00800000,
+    NotValidTo             = 0x02000000,
+    NotAvailable           = 0x04000000,
+    PendingVerification    = 0x08000000,
   }
 }

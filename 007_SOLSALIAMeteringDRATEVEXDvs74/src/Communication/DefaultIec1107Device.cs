@@ -63,6 +63,11 @@ namespace SOLSALIA.Metering.DRATEVEX.Dvs74.Communication
             return new DateTime(year, month, day, hour, minute, second, DateTimeKind.Local);
         }
 
+        public virtual DateTime ParseDateTime(string rawDate, string rawTime)
+        {
+            return TimestampConversion.Parse(rawDate, rawTime);
+        }
+
         public virtual int ReadIdentRetryCount
         {
             get { return 3; }

@@ -129,7 +129,7 @@ namespace SOLSALIA.Metering.DRATEVEX.Dvs74.Communication
 
                 var p1 = str.IndexOf('(') + 1;
                 var p2 = str.IndexOfAny(new[] { '*', ')' }) - 1;
-                if ((p2 - p1) < 1)
+                if ((p2 - p1) < 0)
                 {
                     return string.Empty;
                 }
@@ -628,7 +628,7 @@ namespace SOLSALIA.Metering.DRATEVEX.Dvs74.Communication
             var retryCount = opticalPort ? 50 : deviceSpecifica.ReadIdentRetryCount;
             for (var i = 0; i < retryCount; i++)
             {
-                if (this.opticalPort && (retryCount % 10) == 0)
+                if (this.opticalPort && (i % 10) == 0)
                 {
                     await Task.Delay(random.Next(200, 300), token);
 

@@ -90,7 +90,7 @@ namespace SOLSALIA.Metering.DRATEVEX.Dvs74.Conversion
             ParseValue(result, rawValue, unit);
 
             if (result.Unit == Unit.None)
-                result.Unit = !string.IsNullOrEmpty(unit) ? UnitConvert.GetUnit(unit) : Unit.NoType;
+                result.Unit = !string.IsNullOrEmpty(unit) ? UnitConvert.GetUnit(unit) : Unit.UnitlessOrCount;
 
             if (splitted.Length >= 3 &&
                 // OBIS 1.4.1 / 1.4.2 are not timestamps but the actual values and the unit is set by this timestamp
@@ -106,7 +106,12 @@ namespace SOLSALIA.Metering.DRATEVEX.Dvs74.Conversion
         protected virtual void ParseValue(RegisterValue register, string valueText, string unitSymbol)
         {
             decimal value;
-            if (decimal.TryParse(valueText, NumberStyles.Float, new NumberFormatInfo { NumberDecimalSeparator = "." }, out value))
+            if (register.Id.C == 0 && register.Id.D == 9 && (register.Id.E == 1 || register.Id.E == 2))
+            {
+                // time and date stay text for GetTimestamp
+                register.Value = valueText;
+            }
+            else if (decimal.TryParse(valueText, NumberStyles.Float, new NumberFormatInfo { NumberDecimalSeparator = "." }, out value))
             {
                 var scaled = UnitConvert.ScaleToStandardUnit(value, unitSymbol);
                 register.Value = scaled.Value;

@@ -1,0 +1,9 @@
+namespace SOLSALIA.Metering.Base.Driver
+{
+  /// <summary>
+  /// Driver model type named by the driver contracts; it carries no members yet.
+  /// </summary>
+  public class DeviceMasterData
+  {
+  }
+}

@@ -1,0 +1,164 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Dvs74MeterStandIn;
+using SOLSALIA.Common.Units;
+using SOLSALIA.Metering.Base;
+using SOLSALIA.Metering.DRATEVEX.Dvs74;
+using SOLSALIA.Metering.DRATEVEX.Dvs74.Communication;
+using SOLSALIA.Metering.DRATEVEX.Dvs74.Conversion;
+using SOLSALIA.Metering.Obis;
+using Xunit;
+
+namespace Tests.Dvs74
+{
+    public class Dvs74Tests : IDisposable
+    {
+        private readonly Dvs74Meter meter = new Dvs74Meter();
+        private readonly CancellationToken token = new CancellationTokenSource(TimeSpan.FromSeconds(60)).Token;
+
+        public Dvs74Tests()
+        {
+            meter.Registers["01-00:01.08.00.FF"] = "000123.456*kWh";
+            meter.Registers["01-00:10.07.00.FF"] = "-01.5*kW";
+            meter.Registers["01-00:5E.31.01.06"] = "1";
+            meter.Registers["01-00:00.09.01.FF"] = "123456";
+            meter.Registers["01-00:00.09.02.FF"] = "240115";
+            for (int i = 0; i < 8; i++)
+            {
+                meter.ProfileValues.Add(new[] { 0.25m * i, 1.5m });
+            }
+
+            meter.Start();
+        }
+
+        public void Dispose()
+        {
+            meter.Dispose();
+        }
+
+        private async Task<Iec1107MeterCommunicationAsync> Connect()
+        {
+            var client = new TcpClient();
+            await client.ConnectAsync("127.0.0.1", meter.Port);
+            return new Iec1107MeterCommunicationAsync(new TcpCommStreamAsync(client), new DefaultIec1107Device(), false, null);
+        }
+
+        [Fact]
+        public async Task ModeCSessionReadsWritesAndReadsProfile()
+        {
+            meter.Password = "123456";
+            meter.ClockOffset = TimeSpan.FromDays(-3);
+            var communication = await Connect();
+
+            await communication.OpenModeC(string.Empty, "123456", string.Empty, token);
+            Assert.Equal("/DRX5DVS74", communication.LastReceivedIdent);
+
+            Assert.Equal("000123.456", await communication.ReadParam("01-00:01.08.00.FF", token));
+            Assert.Equal("1", await communication.ReadParam("01-00:5E.31.01.06", token));
+            Assert.Equal("ERROR", await communication.ReadParam("01-00:63.63.63.FF", token));
+
+            Assert.True(await communication.WriteParameter("01-00:5E.31.01.07", "4711", token));
+            Assert.Equal("4711", await communication.ReadParam("01-00:5E.31.01.07", token));
+            Assert.True(await communication.Execute("01-00:60.32.00.FF", "1", token));
+            Assert.Equal("1", meter.Registers["01-00:60.32.00.FF"]);
+            Assert.True(await communication.WriteDateTime(string.Empty, token));
+            Assert.InRange((meter.Clock - DateTime.Now).TotalSeconds, -5, 5);
+
+            var start = new DateTime(2024, 1, 1, 0, 30, 0, DateTimeKind.Utc).ToLocalTime();
+            var profile = ProfileConversion.Convert(await communication.ReadProfile("P.01", start, start.AddMinutes(60), null, token));
+            Assert.Equal(900, profile.MeasurementPeriod);
+            Assert.Equal(2, profile.Channels.Count);
+            Assert.Equal(new ObisId(0, 0, 1, 5, 0, 255), profile.Channels[0].Obis);
+            Assert.Equal(Unit.Watt, profile.Channels[0].Unit);
+            Assert.Equal(new[] { 500m, 750m, 1000m, 1250m, 1500m }, profile.Channels[0].Values.Select(v => v.Value));
+            Assert.Equal(new DateTime(2024, 1, 1, 0, 30, 0, DateTimeKind.Utc), profile.Channels[1].Values[0].Timestamp);
+            Assert.Equal(1500m, profile.Channels[1].Values[4].Value);
+
+            await communication.Close(token);
+        }
+
+        [Fact]
+        public async Task DataReadoutConvertsToRegisterValues()
+        {
+            var communication = await Connect();
+
+            var list = await communication.ReadList(null, null, true, token);
+
+            var values = new ListConversionDvs74().Convert(list);
+            var energy = values.Single(v => v.Id == new ObisId(1, 0, 1, 8, 0, 255));
+            Assert.Equal(123456m, energy.Value);
+            Assert.Equal(Unit.WattHour, energy.Unit);
+            Assert.Equal(-1500m, values.Single(v => v.Id == new ObisId(1, 0, 16, 7, 0, 255)).Value);
+            Assert.Equal(new DateTime(2024, 1, 15, 12, 34, 56), new ListConversionDvs74().GetTimestamp(values));
+        }
+
+        [Fact]
+        public async Task RefusedPasswordThrows()
+        {
+            meter.Password = "000001";
+            var communication = await Connect();
+
+            await Assert.ThrowsAnyAsync<Exception>(() => communication.OpenModeC(string.Empty, "123456", string.Empty, token));
+        }
+
+    }
+
+    public class Dvs74ConversionTests
+    {
+        [Fact]
+        public void VdewListConversion()
+        {
+            var text = "1.8.0(001234.5*kWh)\r\n0.9.1(123456)\r\n0.9.2(240115)\r\n1.6.0(0012.3*kW)(2401151230)\r\nC.1(ABC)\r\n!\r\n";
+            var conversion = new ListConversionBase();
+            var values = conversion.Convert(new MemoryStream(Encoding.ASCII.GetBytes(text)));
+
+            Assert.Equal(5, values.Length);
+            Assert.Equal(1234500m, values[0].Value);
+            Assert.Equal(Unit.WattHour, values[0].Unit);
+            Assert.Equal(new DateTime(2024, 1, 15, 12, 30, 0), values[3].Timestamp);
+            Assert.Equal("ABC", values[4].Value);
+            Assert.Equal(Unit.UnitlessOrCount, values[4].Unit);
+            Assert.Equal(new DateTime(2024, 1, 15, 12, 34, 56), conversion.GetTimestamp(values));
+        }
+
+        [Fact]
+        public void HelpersWithoutDevice()
+        {
+            Assert.Equal("AECE2129F4F2", Iec1107MeterCommunicationAsync.ReallinEncryptPassword("123456", "12345678"));
+            Assert.Equal(0x71, BccCalculator.Calc(new byte[] { 0x01, 0x42, 0x30, 0x03 }));
+            Assert.Equal(9600, BaudModeHelper.ToBaudrate((byte)'5'));
+            Assert.Equal(BaudMode.B9600, BaudModeHelper.ToBaudMode((byte)'E'));
+            Assert.Equal(BaudMode.A300, BaudModeHelper.ToBaudMode((byte)'Z'));
+
+            Assert.Equal("01-00:60.05.01.FF", new ObisId(1, 0, 0x60, 5, 1, 255).ToDvs74ObisId());
+            Assert.Equal(new ObisId(1, 0, 0x60, 5, 1, 255), "01-00:60.05.01.FF".ParseDvs74Id());
+            Assert.Equal(ObisId.Invalid, "01-00:60.05".ParseDvs74Id());
+
+            Assert.Equal(new DateTime(2024, 7, 1, 10, 0, 0, DateTimeKind.Utc), TimestampConversion.ParseZSTs13("2240701100000"));
+            Assert.Equal(new DateTime(2024, 7, 1, 10, 0, 0), TimestampConversion.ParseZST12("240701100000"));
+            var device = new DefaultIec1107Device();
+            Assert.Equal(new DateTime(2024, 7, 1, 10, 20, 30), TimestampConversion.Parse("0240701", "0102030"));
+            Assert.Equal(new DateTime(2024, 7, 1, 10, 20, 30), device.ParseDateTime("0240701", "0102030"));
+            Assert.Equal(new DateTime(2024, 7, 1, 10, 20, 30), device.ParseDateTime("(2407011020300001)"));
+            Assert.Equal(DateTime.MinValue, device.ParseDateTime("(24070110203x0001)"));
+            Assert.Equal("W1\u000201-00:5E.31.01.07(12)", device.CreateWriteCommand("01-00:5E.31.01.07", "12", "pw"));
+            device.ParameterWriteCommand = WriteCommand.W5;
+            Assert.Equal("W5\u0002C.1(12)(pw)", device.CreateWriteCommand("C.1", "12", "pw"));
+        }
+
+        [Fact]
+        public void ToUtcChoosesOffsetInAmbiguousHour()
+        {
+            var berlin = TimeZoneInfo.FindSystemTimeZoneById("Europe/Berlin");
+            var ambiguous = new DateTime(2024, 10, 27, 2, 30, 0);
+            Assert.Equal(new DateTime(2024, 10, 27, 0, 30, 0), SOLSALIA.Common.Utils.TimeZoneExtensions.ToUtc(ambiguous, berlin, true));
+            Assert.Equal(new DateTime(2024, 10, 27, 1, 30, 0), SOLSALIA.Common.Utils.TimeZoneExtensions.ToUtc(ambiguous, berlin, false));
+            Assert.Equal(new DateTime(2024, 1, 15, 11, 0, 0), SOLSALIA.Common.Utils.TimeZoneExtensions.ToUtc(new DateTime(2024, 1, 15, 12, 0, 0), berlin, true));
+        }
+    }
+}
