@@ -231,7 +231,11 @@ namespace SOLSALIA.Metering.LMN.BaseMeter.Utils
 
         ProductionParameter = 1 << 7,
 
-        DratevexDinRailBab = 1 << 8
+        DratevexDinRailBab = 1 << 8,
+
+        FileTransfer = 1 << 9,
+
+        Webservice = 1 << 10
     }
 
     public enum TariffConfig

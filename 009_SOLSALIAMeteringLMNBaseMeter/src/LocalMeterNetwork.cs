@@ -59,7 +59,7 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
             this.devices.Clear();
             this.master = new LmnMaster(stream, this.logger);
             this.cts = new CancellationTokenSource();
-            this.communicationTask = Task.Factory.StartNew(this.CommunicationThread, TaskCreationOptions.LongRunning);
+            this.communicationTask = Task.Factory.StartNew(this.CommunicationThread, TaskCreationOptions.LongRunning).Unwrap();
         }
 
         public async Task Stop() {
@@ -67,7 +67,7 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
             if (communicationTask != null && !communicationTask.IsCompleted) {
                 await this.communicationTask;
                 while (deviceRequests.Count > 0) {
-                    deviceRequests.Take();
+                    deviceRequests.Take().FinshedEvent.Set();
                 }
                 this.stoppedEvent.WaitOne();
             }
@@ -122,7 +122,7 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
                     result.Add(value);
                 }
                 if (parsedMessage.AttentionResponse != null) {
-                    result.Add((ResultCode)parsedMessage.AttentionResponse.AttentionNo);
+                    result.Add((ResultCode)(ulong)parsedMessage.AttentionResponse.AttentionNo);
                 }
             }
             if (result.Count < 1) {
@@ -184,8 +184,8 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
             // Parse response
             var parsedMessages = SmlFile.Read(file);
             if (parsedMessages.Count != 3) {
-                if (parsedMessages.Count >= 2 && parsedMessages[1].Type == MessageType.AttentionResponse) {
-                    return (ResultCode)parsedMessages[1].AttentionResponse.AttentionNo;
+                if (parsedMessages.Count >= 2 && parsedMessages[1].Type == MessageBodyChoice.AttentionResponse) {
+                    return (ResultCode)(ulong)parsedMessages[1].AttentionResponse.AttentionNo;
                 }
                 return ResultCode.InvalidSmlFile;
             }
@@ -195,7 +195,7 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
                 return value;
             }
             if (parsedMessages[1].AttentionResponse != null) {
-                return (ResultCode)parsedMessages[1].AttentionResponse.AttentionNo;
+                return (ResultCode)(ulong)parsedMessages[1].AttentionResponse.AttentionNo;
             }
             return ResultCode.Error;
         }
@@ -319,7 +319,7 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
                 return null;
             }
             if (parsedMessages[1].AttentionResponse != null) {
-                return (ResultCode)parsedMessages[1].AttentionResponse.AttentionNo;
+                return (ResultCode)(ulong)parsedMessages[1].AttentionResponse.AttentionNo;
             }
             return null;
         }
@@ -366,6 +366,7 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
                     }
                     if (suspendCommunication && deviceRequest?.Type != DeviceRequestType.Resume) {
                         this.logger.LogInfo("suspendCommunication");
+                        deviceRequest?.FinshedEvent.Set();
                         continue;
                     }
 

@@ -20,7 +20,7 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
 			id = new byte[10];
 			id[0] = 10;
 			Type = 1;
-			VendorName = "DRATEVEX";
+			VendorName = "DRX";
 			ProductionBlock = 1;
 			Number = 1;
 		}

@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Security.Cryptography;
+using ECPoint = Org.BouncyCastle.Math.EC.ECPoint;
 
 namespace SOLSALIA.Metering.LMN.BaseMeter.Ecc
 {
@@ -25,21 +26,21 @@ namespace SOLSALIA.Metering.LMN.BaseMeter.Ecc
             get
             {
                 List<byte> x = new List<byte>(PublicKey.Q.X.ToBigInteger().ToByteArray());
-                while (x.Count > 24)
+                while (x.Count > 32)
                 {
                     x.RemoveAt(0);
                 }
-                while (x.Count < 24)
+                while (x.Count < 32)
                 {
                     x.Insert(0, 0);
                 }
 
                 List<byte> y = new List<byte>(PublicKey.Q.Y.ToBigInteger().ToByteArray());
-                while (y.Count > 24)
+                while (y.Count > 32)
                 {
                     y.RemoveAt(0);
                 }
-                while (y.Count < 24)
+                while (y.Count < 32)
                 {
                     y.Insert(0, 0);
                 }

@@ -1,6 +1,4 @@
 using SOLSALIA.Metering.LMN.BaseMeter;
-using SOLSALIA.Metering.LMN.BaseMeter.Enums;
-using SOLSALIA.Metering.Obis.Classes;
 using System;
 
 namespace SOLSALIA.Metering.LMN.BaseMeter.Utils
