@@ -94,7 +94,7 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
 			var buffer = new byte[1024];
 			try {
 				while (!IsCompleteSmlFile(file)) {
-					var count = await dataStream.ReadAsync(buffer, 0, buffer.Length, token);
+					var count = tls != null ? await ReadTlsAsync(buffer, token) : await dataStream.ReadAsync(buffer, 0, buffer.Length, token);
 					if (count <= 0) {
 						return null;
 					}
@@ -109,11 +109,15 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
 
 		public async Task<bool> InternalConnect(ConnectParams connectParams, CancellationToken token) {
 			try {
+				CloseSecured();
 				await HdlcClientStream.OpenAsync(token);
 				dataStream = HdlcClientStream;
 				switch (connectParams?.ConnectionType ?? ConnectParams.ConnectionTypes.ConnectionTypeSml) {
 					case ConnectParams.ConnectionTypes.ConnectionTypeSsl:
 						dataStream = await ConnectTls(connectParams, token);
+						break;
+					case ConnectParams.ConnectionTypes.ConnectionTypeSym:
+						symConnected = true;
 						break;
 				}
 				Connected = dataStream != null;
@@ -126,6 +130,7 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
 
 		public async Task InternalDisconnect() {
 			Connected = false;
+			CloseSecured();
 			try {
 				await HdlcClientStream.CloseAsync(CancellationToken.None);
 			}

@@ -29,6 +29,9 @@ namespace SOLSALIA.Metering.LMN.HDLC
 
         public bool IsOpen { get; private set; }
 
+        /// <summary>Received data is waiting to be read.</summary>
+        public bool DataAvailable => pending.Position < pending.Length;
+
         /// <summary>The pause between two polls while the meter has no data.</summary>
         public TimeSpan PollInterval { get; set; } = TimeSpan.FromMilliseconds(20);
 

@@ -87,7 +87,14 @@ namespace BaseMeterStandIn
                     var frame = await reader.ReadFrameAsync(stop.Token);
                     foreach (var meter in Meters.ToArray())
                     {
-                        await meter.Receive(frame, this);
+                        try
+                        {
+                            await meter.Receive(frame, this);
+                        }
+                        catch (Exception)
+                        {
+                            // a request that the meter cannot answer
+                        }
                     }
                 }
             }

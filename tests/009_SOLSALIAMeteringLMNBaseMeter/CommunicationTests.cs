@@ -11,17 +11,21 @@ using Xunit;
 
 namespace Tests.LmnBaseMeter
 {
-    public class CommunicationTests : IAsyncLifetime
+    /// <summary>
+    /// A Communication on an EthMod connection to the base-meter stand-in with one meter.
+    /// </summary>
+    public abstract class LmnTestBase : IAsyncLifetime
     {
-        private static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
+        protected static readonly TimeSpan Wait = TimeSpan.FromSeconds(20);
         protected readonly MeterBus Bus = new MeterBus();
-        protected readonly SimulatedMeter Meter = new SimulatedMeter("1DRX0012345678");
+        protected static readonly byte[] MeterKey = Convert.FromHexString("000102030405060708090A0B0C0D0E0F");
+        protected readonly SimulatedMeter Meter = new SimulatedMeter("1DRX0012345678", MeterKey);
         protected readonly Communication Communication = new Communication(null);
         private readonly TaskCompletionSource<BaseMeterDevice> discovered = new TaskCompletionSource<BaseMeterDevice>();
-        private readonly TaskCompletionSource<BaseMeterDevice> disappeared = new TaskCompletionSource<BaseMeterDevice>();
-        private readonly ConcurrentQueue<LocalMeterNetworkStatus> statuses = new ConcurrentQueue<LocalMeterNetworkStatus>();
+        protected readonly TaskCompletionSource<BaseMeterDevice> Disappeared = new TaskCompletionSource<BaseMeterDevice>();
+        protected readonly ConcurrentQueue<LocalMeterNetworkStatus> Statuses = new ConcurrentQueue<LocalMeterNetworkStatus>();
 
-        public CommunicationTests()
+        protected LmnTestBase()
         {
             Meter.Registers[RegisterIds.ActiveEnergyPlus] = 123456UL;
             Meter.ScalerUnits[RegisterIds.ActiveEnergyPlus] = new CosemScalerUnit(-1, Unit.WattHour);
@@ -34,8 +38,8 @@ namespace Tests.LmnBaseMeter
             Bus.Meters.Add(Meter);
             Bus.Start();
             Communication.DeviceDiscovered += d => discovered.TrySetResult(d);
-            Communication.DeviceDisappeared += d => disappeared.TrySetResult(d);
-            Communication.StatusChanged += s => statuses.Enqueue(s);
+            Communication.DeviceDisappeared += d => Disappeared.TrySetResult(d);
+            Communication.StatusChanged += s => Statuses.Enqueue(s);
         }
 
         public Task InitializeAsync()
@@ -49,15 +53,23 @@ namespace Tests.LmnBaseMeter
             Bus.Dispose();
         }
 
-        protected async Task<BaseMeterDevice> StartAndConnect()
+        protected async Task<BaseMeterDevice> Start()
         {
             Communication.DiscoveryPeriode = TimeSpan.FromSeconds(1);
             await Communication.StartEthMod("127.0.0.1", (ushort)Bus.Port);
-            var device = await discovered.Task.WaitAsync(Wait);
+            return await discovered.Task.WaitAsync(Wait);
+        }
+
+        protected async Task<BaseMeterDevice> StartAndConnect()
+        {
+            var device = await Start();
             Assert.True(await device.ConnectSmlAsync().WaitAsync(Wait));
             return device;
         }
+    }
 
+    public class CommunicationTests : LmnTestBase
+    {
         [Fact]
         public async Task DiscoversConnectsReadsAndWrites()
         {
@@ -65,7 +77,7 @@ namespace Tests.LmnBaseMeter
             Assert.Equal("1DRX0012345678", device.Ident);
             Assert.Equal(0x10, device.Address);
             Assert.True(device.Online);
-            Assert.Contains(LocalMeterNetworkStatus.DiscoverNewDevices, statuses);
+            Assert.Contains(LocalMeterNetworkStatus.DiscoverNewDevices, Statuses);
 
             Assert.Equal("12345.6 WattHour", (await device.ReadRegisterAsync(RegisterIds.ActiveEnergyPlus)).ToString());
             var values = await Task.Run(() => device.ReadRegisters(new[] { RegisterIds.ActiveEnergyPlus, RegisterIds.CurrentActivePower, RegisterIds.FirmwareVersion }));
@@ -93,11 +105,11 @@ namespace Tests.LmnBaseMeter
             var device = await StartAndConnect();
             Meter.Answering = false;
 
-            Assert.Same(device, await disappeared.Task.WaitAsync(Wait));
+            Assert.Same(device, await Disappeared.Task.WaitAsync(Wait));
             Assert.False(device.Online);
 
             await Communication.Stop().WaitAsync(Wait);
-            Assert.Contains(LocalMeterNetworkStatus.DiscoverDisconnectedDevices, statuses);
+            Assert.Contains(LocalMeterNetworkStatus.DiscoverDisconnectedDevices, Statuses);
         }
     }
 }

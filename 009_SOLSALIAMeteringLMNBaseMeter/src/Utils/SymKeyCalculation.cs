@@ -23,5 +23,20 @@ namespace SOLSALIA.Metering.LMN.BaseMeter.Utils
 
 			return z2;
 		}
+
+		/// <summary>
+		/// Derives the key of one Sym message from the meter key: AES-CMAC over the key type and the transmission counter
+		/// (type, eleven zero bytes, counter big-endian).
+		/// </summary>
+		public static byte[] Derive(byte[] meterKey, SymMessages.CmacType type, uint transmissionCounter)
+		{
+			var z1 = new byte[0x10];
+			z1[0] = (byte)type;
+			z1[12] = (byte)(transmissionCounter >> 24);
+			z1[13] = (byte)(transmissionCounter >> 16);
+			z1[14] = (byte)(transmissionCounter >> 8);
+			z1[15] = (byte)transmissionCounter;
+			return Calc(meterKey, z1);
+		}
 	}
 }
