@@ -1,11 +1,7 @@
 namespace DRATEVEX.BaseMeter.View
 {
 	using DRATEVEX.BaseMeter.View.Properties;
-	using SOLSALIA.Logging;
 	using SOLSALIA.Metering.LMN.BaseMeter.Utils;
-	using SOLSALIA.Metering.LMN.BaseMeter.View;
-	using SOLSALIA.Metering.LMN.BaseMeter.View.Views;
-	using MahApps.Metro.Controls;
 	using System;
 	using System.Resources;
 	using System.Windows;
@@ -30,7 +26,7 @@ namespace DRATEVEX.BaseMeter.View
 		protected override void OnStartup(StartupEventArgs e)
 		{
 			UpgradeSettings();
-			if (!CommandLineParser.Default.ParseArguments(e.Args, Arguments))
+			if (CommandLineParser.Default.ParseArguments(() => Arguments, e.Args).Tag != ParserResultType.Parsed)
 			{
 				this.ShutdownMode = ShutdownMode.OnExplicitShutdown;
 				this.Shutdown(-1);
