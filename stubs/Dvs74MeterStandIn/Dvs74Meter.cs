@@ -143,8 +143,8 @@ namespace Dvs74MeterStandIn
 
             if (option[1] != '0')
             {
-                // the client changes its baud rate and discards its input first
-                await Task.Delay(400, stop.Token);
+                // the client changes its baud rate and discards its input first (350 ms and more on a busy machine)
+                await Task.Delay(1000, stop.Token);
             }
 
             await connection.SendFrame(SOH, "P0\x02(" + PasswordOperand + ")", ETX);
