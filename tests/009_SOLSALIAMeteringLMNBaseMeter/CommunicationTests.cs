@@ -55,7 +55,6 @@ namespace Tests.LmnBaseMeter
 
         protected async Task<BaseMeterDevice> Start()
         {
-            Communication.DiscoveryPeriode = TimeSpan.FromSeconds(1);
             await Communication.StartEthMod("127.0.0.1", (ushort)Bus.Port);
             return await discovered.Task.WaitAsync(Wait);
         }
@@ -102,6 +101,7 @@ namespace Tests.LmnBaseMeter
         [Fact]
         public async Task MeterThatStopsAnsweringDisappears()
         {
+            Communication.DiscoveryPeriode = TimeSpan.FromSeconds(1);
             var device = await StartAndConnect();
             Meter.Answering = false;
 
