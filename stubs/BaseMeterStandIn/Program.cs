@@ -1,4 +1,4 @@
-// Runs the base-meter stand-in: dotnet run --project stubs/BaseMeterStandIn -- [port]
+// Runs the base-meter stand-in: dotnet run --project stubs/BaseMeterStandIn -- [port [meter key, 32 hex digits]]
 using System;
 using System.Threading;
 using SOLSALIA.Common.Units;
@@ -13,7 +13,7 @@ namespace BaseMeterStandIn
         {
             using (var bus = new MeterBus())
             {
-                var meter = new SimulatedMeter("1DRX0012345678");
+                var meter = new SimulatedMeter("1DRX0012345678", args.Length > 1 ? Convert.FromHexString(args[1]) : null);
                 meter.Registers[new ObisId(1, 0, 1, 8, 0, 255)] = 123456UL;
                 meter.ScalerUnits[new ObisId(1, 0, 1, 8, 0, 255)] = new CosemScalerUnit(-1, Unit.WattHour);
                 meter.Registers[new ObisId(1, 0, 16, 7, 0, 255)] = 1500L;
