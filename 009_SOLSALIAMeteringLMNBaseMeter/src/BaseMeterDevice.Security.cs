@@ -109,13 +109,13 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
 			}
 			try {
 				var token = new CancellationTokenSource(TimeSpan.FromSeconds(30)).Token;
-				var counter = ToUInt32((await ExchangeSym(SymMessageCommand.Req_1_TransmissionCounter, 0, null, mk, token)).EncBytes, 0);
+				var counter = BitConverterReverse.ToUInt32((await ExchangeSym(SymMessageCommand.Req_1_TransmissionCounter, 0, null, mk, token)).EncBytes, 0);
 				var algorithms = (await ExchangeSym(SymMessageCommand.Req_2_GetAlgorithms, ++counter, null, mk, token)).EncBytes;
 				if (!Enumerable.Range(0, algorithms.Length / 2).Any(i => Enum.IsDefined(typeof(CypherSuites), (ushort)((algorithms[2 * i] << 8) | algorithms[2 * i + 1])))) {
 					return false;
 				}
 				var fragmentLength = (await ExchangeSym(SymMessageCommand.Req_5_GetMaxFragmentLen, ++counter, null, mk, token)).EncBytes;
-				if (!Enum.IsDefined(typeof(FragmentLength), ToUInt32(fragmentLength, 0))) {
+				if (!Enum.IsDefined(typeof(FragmentLength), BitConverterReverse.ToUInt32(fragmentLength, 0))) {
 					return false;
 				}
 				var certAndKey = LengthPrefixed(cert).Concat(LengthPrefixed(certKey)).ToArray();
@@ -136,7 +136,7 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
 			await HdlcClientStream.WriteAsync(request, 0, request.Length, token);
 			var response = new MemoryStream();
 			var buffer = new byte[1024];
-			while (response.Length < 9 || response.Length < ToUInt32(response.GetBuffer(), 1)) {
+			while (response.Length < 9 || response.Length < BitConverterReverse.ToUInt32(response.GetBuffer(), 1)) {
 				response.Write(buffer, 0, await HdlcClientStream.ReadAsync(buffer, 0, buffer.Length, token));
 			}
 			var frame = new SymMessageFrame(response.ToArray(), c => SymKeyCalculation.Derive(mk, CmacType.KMAC, c), c => SymKeyCalculation.Derive(mk, CmacType.KENC, c));
@@ -152,10 +152,6 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
 
 		private static byte[] LengthPrefixed(byte[] data) {
 			return new[] { (byte)(data.Length >> 8), (byte)data.Length }.Concat(data).ToArray();
-		}
-
-		private static uint ToUInt32(byte[] data, int index) {
-			return (uint)((data[index] << 24) | (data[index + 1] << 16) | (data[index + 2] << 8) | data[index + 3]);
 		}
 
 		/// <summary>

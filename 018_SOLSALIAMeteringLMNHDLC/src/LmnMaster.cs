@@ -123,7 +123,12 @@ namespace SOLSALIA.Metering.LMN.HDLC
         /// <summary>
         /// Receives the next frame from the given address to the master; null when none came in time.
         /// </summary>
-        internal async Task<HdlcFrame> ReceiveAsync(byte source, TimeSpan timeout, CancellationToken token)
+        internal Task<HdlcFrame> ReceiveAsync(byte source, TimeSpan timeout, CancellationToken token)
+        {
+            return ReceiveAsync(frame => frame.Source == source, timeout, token);
+        }
+
+        private async Task<HdlcFrame> ReceiveAsync(Func<HdlcFrame, bool> wanted, TimeSpan timeout, CancellationToken token)
         {
             using (var timeoutSource = CancellationTokenSource.CreateLinkedTokenSource(token))
             {
@@ -133,7 +138,7 @@ namespace SOLSALIA.Metering.LMN.HDLC
                     while (true)
                     {
                         var frame = await reader.ReadFrameAsync(timeoutSource.Token);
-                        if (frame.Destination == HdlcFrame.MasterAddress && frame.Source == source)
+                        if (frame.Destination == HdlcFrame.MasterAddress && wanted(frame))
                         {
                             return frame;
                         }
@@ -155,25 +160,12 @@ namespace SOLSALIA.Metering.LMN.HDLC
         {
             var frames = new List<HdlcFrame>();
             var end = DateTime.UtcNow + SlotTime * (slots + 4);
-            while (DateTime.UtcNow < end)
+            TimeSpan remaining;
+            HdlcFrame frame;
+            while ((remaining = end - DateTime.UtcNow) > TimeSpan.Zero && (frame = await ReceiveAsync(
+                f => f.Control == HdlcFrame.Ui && f.Info.Length > 1 && f.Info[0] == (step | ResponseFlag), remaining, token)) != null)
             {
-                using (var timeoutSource = CancellationTokenSource.CreateLinkedTokenSource(token))
-                {
-                    timeoutSource.CancelAfter(end - DateTime.UtcNow);
-                    try
-                    {
-                        var frame = await reader.ReadFrameAsync(timeoutSource.Token);
-                        if (frame.Destination == HdlcFrame.MasterAddress && frame.Control == HdlcFrame.Ui
-                            && frame.Info.Length > 1 && frame.Info[0] == (step | ResponseFlag))
-                        {
-                            frames.Add(frame);
-                        }
-                    }
-                    catch (OperationCanceledException) when (!token.IsCancellationRequested)
-                    {
-                        break;
-                    }
-                }
+                frames.Add(frame);
             }
 
             return frames;
