@@ -28,7 +28,7 @@ namespace SOLSALIA.Metering.MBus
                 new VifMappingItem(ObisOms.ReturnTemperature, Unit.DegreeCelsius, 0x5C, 0x03, -3, true),
                 new VifMappingItem(ObisOms.ActualityDuration, default(Unit), 0x74, 0x3, 0),
                 new VifMappingItem(ObisOms.PowerEnergyFlowAverageCurrentValue, Unit.JoulePerHour, 0x30, 0x7, 0, true),
-                new VifMappingItem(ObisOms.FlowRateAverageCurrentValue, Unit.CubicMeterPerHourUncorrected, 0x38, 0x07, -3, true),
+                new VifMappingItem(ObisOms.FlowRateAverageCurrentValue, Unit.CubicMeterPerHourUncorrected, 0x38, 0x07, -6, true),
 
                 new VifMappingItem(ObisOms.GasVolumeMeasuringConditionsForwardAbsolute,Unit.CubicMeter, 0x903A, 0x07 << 8, -6),
                 new VifMappingItem(ObisOms.GasVolumeMeasuringConditionsForwardAbsolute, Unit.CubicMeter, 0x90FD3A, 0x7 << 16, -3),

@@ -175,7 +175,7 @@ namespace SOLSALIA.Metering.MBus
             if (dataInfoField.TypeLength == TypeLength.Integer16)
             {
                 long val = GetDataAsLong();
-                if (val == 0xFFFF)
+                if ((val & 0xFFFF) == 0xFFFF)
                     return null; 
 
                 int day = ((int)(val & 0x001F));
@@ -270,7 +270,7 @@ namespace SOLSALIA.Metering.MBus
                 case TypeLength.Integer8:
                     return data[0];
                 case TypeLength.Integer16:
-                    return data[1] << 8 | data[0];
+                    return (short)(data[1] << 8 | data[0]);
                 case TypeLength.Integer24:
                     return data[2] << 0x10 | data[1] << 8 | data[0];
                 case TypeLength.Integer32:

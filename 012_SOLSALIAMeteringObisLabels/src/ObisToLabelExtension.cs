@@ -649,7 +649,7 @@ namespace SOLSALIA.Metering.Obis.Labels
                     return GetString("OBIS_DRATEVEX_DVS74_INFO_PUSH_SUPPORTED", culture);
 
                 case 1101091897614u:
-                    return GetString("OBIS_DRATEVEX_DVS74_INFO_PUSH_POWER_ENABLED", culture);
+                    return GetString("OBIS_DRATEVEX_DVS74_INFO_PUSH_ENABLED", culture);
 
                 case 2526347519u:
                     return GetString("OBIS_DRATEVEX_DVS74_LIST_3_CONFIGURATION", culture);

@@ -47,6 +47,12 @@ namespace Tests.MBus
             Assert.Equal(1, telegram.Version);
             Assert.Equal(MBusMedium.Water, telegram.DeviceType);
             AssertRecords(telegram);
+
+            var heat = new OmsTelegram();
+            Assert.True(heat.SetData(Convert.FromHexString("4443047856341201047A2B000000023B7800025D06FF")));
+            var values = ConvertValues(heat);
+            Assert.Equal((120L, Unit.CubicMeterPerHourUncorrected, -3), (Convert.ToInt64(values[0].Value), values[0].Unit, values[0].Scaler));
+            Assert.Equal((-250L, Unit.DegreeCelsius, -2), (Convert.ToInt64(values[1].Value), values[1].Unit, values[1].Scaler));
         }
 
         [Theory]

@@ -48,6 +48,12 @@ namespace Tests.LoRa
             Assert.True(read.MacPayload.Fhdr.FCtrlAck);
             Assert.IsType<DevStatusReq>(Assert.Single(read.GetMacCommands()));
 
+            var answers = new RxParamSetupRes().Buffer.Concat(new DevStatusRes { Battery = 254 }.Buffer).ToArray();
+            var withAnswers = Packetizer.CreatePhyPayloadPacket(MessageType.UnconfirmedDataUp, 0x260B1234, new byte[0], 4, null, false, false, answers);
+            (read, valid) = Packetizer.DeserializeBase64Payload(Convert.ToBase64String(Packetizer.SerializePhyPayload(withAnswers, NwkSKey, AppSKey, null)), NwkSKey, AppSKey);
+            Assert.True(valid);
+            Assert.Equal(new[] { typeof(RxParamSetupRes), typeof(DevStatusRes) }, read.GetMacCommands().Select(c => c.GetType()));
+
             var macInPayload = new byte[] { 0x02, 0x03, 0x07 };
             var portZero = Packetizer.CreatePhyPayloadPacket(MessageType.UnconfirmedDataUp, 0x260B1234, macInPayload.ToArray(), 3, 0);
             bytes = Packetizer.SerializePhyPayload(portZero, NwkSKey, AppSKey, null);

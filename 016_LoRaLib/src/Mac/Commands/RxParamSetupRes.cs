@@ -3,7 +3,7 @@ namespace LoRaLib.Mac.Commands
     public class RxParamSetupRes : MacCommand
     {
         public RxParamSetupRes()
-            : base(new byte[]{5})
+            : base(new byte[]{5, 0})
         {
         }
 
