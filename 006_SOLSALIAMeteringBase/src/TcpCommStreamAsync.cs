@@ -1,3 +1,4 @@
+using System.IO;
 using System.IO.Ports;
 using System.Net.Sockets;
 using System.Threading;
@@ -37,12 +38,15 @@ namespace SOLSALIA.Metering.Base
 
     public override async Task<int> ReadAsync(byte[] buffer, int offset, int count, CancellationToken token)
     {
-      if (buffer == null || count == 0)
+      var read = buffer == null || count == 0
+        ? await client.Client.ReceiveAsync(new byte[1], SocketFlags.Peek, token)
+        : await stream.ReadAsync(buffer, offset, count, token);
+      if (read == 0)
       {
-        return await client.Client.ReceiveAsync(new byte[1], SocketFlags.Peek, token);
+        throw new EndOfStreamException();
       }
 
-      return await stream.ReadAsync(buffer, offset, count, token);
+      return read;
     }
 
     public override Task WriteAsync(byte[] buffer, int offset, int count, CancellationToken token)

@@ -153,7 +153,8 @@ namespace Dvs74MeterStandIn
         private async Task SendReadout(Connection connection)
         {
             var text = new StringBuilder();
-            foreach (var register in Registers.OrderBy(r => r.Key, StringComparer.Ordinal))
+            var clock = new Dictionary<string, string> { ["01-00:00.09.01.FF"] = Clock.ToString("HHmmss"), ["01-00:00.09.02.FF"] = Clock.ToString("yyMMdd") };
+            foreach (var register in Registers.Concat(clock).OrderBy(r => r.Key, StringComparer.Ordinal))
             {
                 text.Append(register.Key + "(" + register.Value + ")\r\n");
             }
@@ -180,7 +181,7 @@ namespace Dvs74MeterStandIn
                 case "R2":
                     if (id == "C003")
                     {
-                        await connection.SendFrame(STX, "C003(" + Clock.ToString("yyMMddHHmmss") + ")", ETX);
+                        await connection.SendFrame(STX, "C003(" + Clock.ToString("yyMMddHHmmss") + "0000)", ETX);
                     }
                     else if (Registers.TryGetValue(id, out var registerValue))
                     {

@@ -26,8 +26,6 @@ namespace Tests.Dvs74
             meter.Registers["01-00:01.08.00.FF"] = "000123.456*kWh";
             meter.Registers["01-00:10.07.00.FF"] = "-01.5*kW";
             meter.Registers["01-00:5E.31.01.06"] = "1";
-            meter.Registers["01-00:00.09.01.FF"] = "123456";
-            meter.Registers["01-00:00.09.02.FF"] = "240115";
             for (int i = 0; i < 8; i++)
             {
                 meter.ProfileValues.Add(new[] { 0.25m * i, 1.5m });
@@ -85,6 +83,7 @@ namespace Tests.Dvs74
         [Fact]
         public async Task DataReadoutConvertsToRegisterValues()
         {
+            meter.ClockOffset = TimeSpan.FromDays(-40);
             var communication = await Connect();
 
             var list = await communication.ReadList(null, null, true, token);
@@ -94,7 +93,7 @@ namespace Tests.Dvs74
             Assert.Equal(123456m, energy.Value);
             Assert.Equal(Unit.WattHour, energy.Unit);
             Assert.Equal(-1500m, values.Single(v => v.Id == new ObisId(1, 0, 16, 7, 0, 255)).Value);
-            Assert.Equal(new DateTime(2024, 1, 15, 12, 34, 56), new ListConversionDvs74().GetTimestamp(values));
+            Assert.InRange((new ListConversionDvs74().GetTimestamp(values) - meter.Clock).TotalSeconds, -5, 1);
         }
 
         [Fact]
@@ -103,7 +102,19 @@ namespace Tests.Dvs74
             meter.Password = "000001";
             var communication = await Connect();
 
-            await Assert.ThrowsAnyAsync<Exception>(() => communication.OpenModeC(string.Empty, "123456", string.Empty, token));
+            var refused = await Assert.ThrowsAsync<Exception>(() => communication.OpenModeC(string.Empty, "123456", string.Empty, token));
+            Assert.Equal("Password P1 wasn't accepted", refused.Message);
+        }
+
+        [Fact]
+        public async Task ClosedConnectionFailsRead()
+        {
+            var communication = await Connect();
+            await communication.OpenModeC(string.Empty, "123456", string.Empty, token);
+            meter.Dispose();
+
+            var shortToken = new CancellationTokenSource(TimeSpan.FromSeconds(10)).Token;
+            await Assert.ThrowsAnyAsync<IOException>(() => communication.ReadParam("01-00:01.08.00.FF", shortToken));
         }
 
     }
@@ -142,7 +153,6 @@ namespace Tests.Dvs74
             Assert.Equal(new DateTime(2024, 7, 1, 10, 0, 0, DateTimeKind.Utc), TimestampConversion.ParseZSTs13("2240701100000"));
             Assert.Equal(new DateTime(2024, 7, 1, 10, 0, 0), TimestampConversion.ParseZST12("240701100000"));
             var device = new DefaultIec1107Device();
-            Assert.Equal(new DateTime(2024, 7, 1, 10, 20, 30), TimestampConversion.Parse("0240701", "0102030"));
             Assert.Equal(new DateTime(2024, 7, 1, 10, 20, 30), device.ParseDateTime("0240701", "0102030"));
             Assert.Equal(new DateTime(2024, 7, 1, 10, 20, 30), device.ParseDateTime("(2407011020300001)"));
             Assert.Equal(DateTime.MinValue, device.ParseDateTime("(24070110203x0001)"));
