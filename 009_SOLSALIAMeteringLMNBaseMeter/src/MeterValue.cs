@@ -144,7 +144,7 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
 		}
 
 		public override String ToString() {
-			if (RegisterId == RegisterIds.DeviceId) {
+			if (RegisterId == RegisterIds.DeviceId && ResultCode == ResultCode.Ok) {
 				return new ServerId(GetAsByte()).ToString();
 			}
 			else {

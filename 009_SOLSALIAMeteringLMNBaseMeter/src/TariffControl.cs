@@ -162,7 +162,8 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
 
 			ResultCode c = device.WriteRegisterAsync(RegisterIds.SetTariff, tariffSignalToKeep == true).Result;
 
-			timer.Change(UpdateInterval, -1);
+			if (timer != null)
+				timer.Change(UpdateInterval, -1);
 		}
 	}
 }

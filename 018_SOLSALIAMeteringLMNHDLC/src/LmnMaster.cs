@@ -44,13 +44,18 @@ namespace SOLSALIA.Metering.LMN.HDLC
         /// <summary>The length of one answer time slot of the discovery.</summary>
         public static TimeSpan SlotTime { get; } = TimeSpan.FromMilliseconds(25);
 
+        /// <summary>
+        /// Registers the meters without an address; a meter that answers the presence check at an address that is not
+        /// among the known devices (dropped before, but it kept its address) is reported as found again.
+        /// </summary>
         public async Task<IEnumerable<DeviceInfo>> DiscoverNewDevices(IEnumerable<DeviceInfo> known, CancellationToken token)
         {
+            var used = new HashSet<byte>(known.Select(d => d.HdlcAddress));
+            var found = (await CheckPresenceAsync(token)).Where(f => used.Add(f.Source))
+                .Select(f => new DeviceInfo { HdlcAddress = f.Source, Ident = f.Info.Skip(1).ToArray() }).ToList();
             await SendAsync(Broadcast(RegisterRequest, RegisterSlots), token);
             var idents = (await CollectAsync(RegisterRequest, RegisterSlots, token))
                 .Select(f => f.Info.Skip(1).ToArray()).GroupBy(i => Convert.ToBase64String(i)).Select(g => g.First());
-            var used = new HashSet<byte>(known.Select(d => d.HdlcAddress));
-            var found = new List<DeviceInfo>();
             foreach (var ident in idents)
             {
                 var address = FirstDeviceAddress;
@@ -82,8 +87,7 @@ namespace SOLSALIA.Metering.LMN.HDLC
 
         public async Task<IEnumerable<DeviceInfo>> DiscoverDisconnectedDevices(IEnumerable<DeviceInfo> known, CancellationToken token)
         {
-            await SendAsync(Broadcast(PresenceRequest, PresenceSlots), token);
-            var present = (await CollectAsync(PresenceRequest, PresenceSlots, token)).Select(f => f.Source).ToList();
+            var present = (await CheckPresenceAsync(token)).Select(f => f.Source).ToList();
             return known.Where(d => present.Contains(d.HdlcAddress)).ToList();
         }
 
@@ -154,6 +158,12 @@ namespace SOLSALIA.Metering.LMN.HDLC
         private static HdlcFrame Broadcast(byte step, params byte[] data)
         {
             return new HdlcFrame { Destination = HdlcFrame.BroadcastAddress, Control = HdlcFrame.Ui, Info = new[] { step }.Concat(data).ToArray() };
+        }
+
+        private async Task<List<HdlcFrame>> CheckPresenceAsync(CancellationToken token)
+        {
+            await SendAsync(Broadcast(PresenceRequest, PresenceSlots), token);
+            return await CollectAsync(PresenceRequest, PresenceSlots, token);
         }
 
         private async Task<List<HdlcFrame>> CollectAsync(byte step, int slots, CancellationToken token)

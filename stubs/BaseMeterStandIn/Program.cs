@@ -14,6 +14,7 @@ namespace BaseMeterStandIn
             using (var bus = new MeterBus())
             {
                 var meter = new SimulatedMeter("1DRX0012345678", args.Length > 1 ? Convert.FromHexString(args[1]) : null);
+                meter.Registers[new ObisId(1, 0, 96, 1, 0, 255)] = new byte[] { 0x0A, 0x01, 0x44, 0x52, 0x58, 0x00, 0x00, 0xBC, 0x61, 0x4E };
                 meter.Registers[new ObisId(1, 0, 1, 8, 0, 255)] = 123456UL;
                 meter.ScalerUnits[new ObisId(1, 0, 1, 8, 0, 255)] = new CosemScalerUnit(-1, Unit.WattHour);
                 meter.Registers[new ObisId(1, 0, 16, 7, 0, 255)] = 1500L;

@@ -168,8 +168,7 @@ namespace BaseMeterStandIn
             }
             catch (Exception)
             {
-                // alert or refused handshake: the link must be opened anew
-                mode = LinkMode.Sml;
+                // alert or refused handshake: the alert goes out, the link stays in its TLS state until opened anew
             }
 
             var output = new byte[tls.GetAvailableOutputBytes()];

@@ -32,6 +32,7 @@ namespace Tests.LmnBaseMeter
             Assert.Equal("True", new MeterValue(true, RegisterIds.GridOptionEnabled).ToString());
             Assert.Equal("ResultCode: UnknownObject", new MeterValue(ResultCode.UnknownObject, RegisterIds.VoltageL1).ToString());
             Assert.Equal("1-DRX-000-12345678", new MeterValue(Bytes("0A0144525800 00BC614E".Replace(" ", "")), RegisterIds.DeviceId).ToString());
+            Assert.Equal("ResultCode: UnknownObject", new MeterValue(ResultCode.UnknownObject, RegisterIds.DeviceId).ToString());
         }
 
         [Fact]

@@ -108,6 +108,12 @@ namespace Tests.LmnBaseMeter
             Assert.Same(device, await Disappeared.Task.WaitAsync(Wait));
             Assert.False(device.Online);
 
+            var again = new TaskCompletionSource<BaseMeterDevice>();
+            Communication.DeviceDiscovered += d => again.TrySetResult(d);
+            Meter.Answering = true;
+            var returned = await again.Task.WaitAsync(Wait);
+            Assert.Equal((device.Ident, device.Address), (returned.Ident, returned.Address));
+
             await Communication.Stop().WaitAsync(Wait);
             Assert.Contains(LocalMeterNetworkStatus.DiscoverDisconnectedDevices, Statuses);
         }
