@@ -93,8 +93,10 @@ namespace DRATEVEX.BaseMeter.View
 
             var deviceClass = DeviceClassUtils.ToDeviceClass((await meter.ReadRegisterAsync(RegisterIds.DeviceClass)).GetAsByte());
             BaseMeterDeviceType.dC = deviceClass;
+            var filterClass = deviceClass | (productionMode ? DeviceClass.Production : 0)
+                | (meter.Ident.Substring(1, 3) == "DRX" ? DeviceClass.DRATEVEX : 0);
             var rows = new List<RegisterValue>();
-            foreach (var info in AvailableRegisters.Registers.Where(r => deviceClass.CompatibleRegister(r.DeviceClass)
+            foreach (var info in AvailableRegisters.Registers.Where(r => filterClass.CompatibleRegister(r.DeviceClass)
                 && (productionMode || r.Category != RegisterCategory.ProductionParameter)))
             {
                 rows.Add(new RegisterValue(info, (await meter.ReadRegisterAsync(info.Id)).ToString()));
