@@ -153,7 +153,8 @@ namespace Dvs74MeterStandIn
         private async Task SendReadout(Connection connection)
         {
             var text = new StringBuilder();
-            var clock = new Dictionary<string, string> { ["01-00:00.09.01.FF"] = Clock.ToString("HHmmss"), ["01-00:00.09.02.FF"] = Clock.ToString("yyMMdd") };
+            var now = Clock;
+            var clock = new Dictionary<string, string> { ["01-00:00.09.01.FF"] = now.ToString("HHmmss"), ["01-00:00.09.02.FF"] = now.ToString("yyMMdd") };
             foreach (var register in Registers.Concat(clock).OrderBy(r => r.Key, StringComparer.Ordinal))
             {
                 text.Append(register.Key + "(" + register.Value + ")\r\n");
