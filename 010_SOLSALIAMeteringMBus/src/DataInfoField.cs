@@ -88,6 +88,7 @@ namespace SOLSALIA.Metering.MBus
             functionField = (FunctionField)(input[start] & 0x30);
             storageNumber = (uint)(input[start] & 0x40) >> 6;
             deviceUnit = 0;
+            tariff = 0;
             int result = 1;
             if (((input[start] & 0x80) != 0))
             {

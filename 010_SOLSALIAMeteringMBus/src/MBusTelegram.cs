@@ -25,6 +25,9 @@ namespace SOLSALIA.Metering.MBus
             this.controlField = controlField;
             this.addressField = addressField;
             this.TelegramFormat = TelegramFormat.ShortFrame;
+            var frame = new List<byte>();
+            SerializeShortFrame(frame);
+            this.rawData = frame.ToArray();
         }
 
         public byte[] RawData
@@ -195,7 +198,8 @@ namespace SOLSALIA.Metering.MBus
                     case TelegramFormat.SingleCharacter:
                         return;
                     case TelegramFormat.ShortFrame:
-                        rawData[2] = value;
+                        rawData[2] = addressField = value;
+                        rawData[3] = CalcCheckSum(rawData, 1, 2);
                         break;
                     case TelegramFormat.ControlFrame:
                     case TelegramFormat.LongFrame:
@@ -220,6 +224,10 @@ namespace SOLSALIA.Metering.MBus
                 {
                     case MBus.TelegramFormat.LongFrame:
                         return ParseLongFrame(rawData);
+                    case MBus.TelegramFormat.ShortFrame:
+                        this.controlField = rawData[1];
+                        this.addressField = rawData[2];
+                        break;
                     case MBus.TelegramFormat.Invalid:
                         return false;
                 }

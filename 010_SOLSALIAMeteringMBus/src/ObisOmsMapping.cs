@@ -18,6 +18,7 @@ namespace SOLSALIA.Metering.MBus
                 new VifMappingItem(ObisOms.Time,  SpecificValueType.TypeF, StorageNumberMatchingMode.CurrentValue, 0x6d, true),
                 new VifMappingItem(ObisOms.Date,  SpecificValueType.TypeG, StorageNumberMatchingMode.CurrentValue, 0x6c, true),
                 new VifMappingItem(ObisOms.LocalDateAtSetDate,  SpecificValueType.TypeG, StorageNumberMatchingMode.SetDateValue, 0x6c, true),
+                new VifMappingItem(ObisOms.ActualityDuration, default(Unit), 0x74, 0x3, 0),
                 new VifMappingItem(ObisOms.LocalDateOfRecentMeterValue, default(Unit), 0x74, 0x3, 0, true),
                 new VifMappingItem(ObisOms.LocalDateOfRecentMeterValue, SpecificValueType.TypeF, StorageNumberMatchingMode.RecentValue, 0x6d, true),
                 new VifMappingItem(ObisOms.LocalDateOfRecentMeterValue, SpecificValueType.TypeG, StorageNumberMatchingMode.RecentValue, 0x6c, true),
@@ -26,7 +27,6 @@ namespace SOLSALIA.Metering.MBus
                 new VifMappingItem(ObisOms.PowerEnergyFlowAverageCurrentValue, Unit.Watt, 0x28, 0x07, -3, true),
                 new VifMappingItem(ObisOms.FlowTemperature, Unit.DegreeCelsius, 0x58, 0x03, -3, true),
                 new VifMappingItem(ObisOms.ReturnTemperature, Unit.DegreeCelsius, 0x5C, 0x03, -3, true),
-                new VifMappingItem(ObisOms.ActualityDuration, default(Unit), 0x74, 0x3, 0),
                 new VifMappingItem(ObisOms.PowerEnergyFlowAverageCurrentValue, Unit.JoulePerHour, 0x30, 0x7, 0, true),
                 new VifMappingItem(ObisOms.FlowRateAverageCurrentValue, Unit.CubicMeterPerHourUncorrected, 0x38, 0x07, -6, true),
 

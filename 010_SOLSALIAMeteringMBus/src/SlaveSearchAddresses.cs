@@ -61,9 +61,8 @@ namespace SOLSALIA.Metering.MBus
             if (pos > 0)
             {
                 pos--;
-                values[pos]++;
                 UpdateWildcards();
-                return true;
+                return MoveNext();
             }
             return false;
         }

@@ -182,7 +182,7 @@ namespace SOLSALIA.Metering.MBus
                 int month = ((int)((val & 0x0F00) >> 8));
                 int year = ((int)((val & 0xF000) >> 9 | (val & 0x00E0) >> 5));
 
-                if (day == 0 || month == 0)
+                if (day == 0 || month == 0 || month > 12 || day > DateTime.DaysInMonth((year <= 80 ? 2000 : 1900) + year, month))
                     return null;
                 else
                     return new DateTime((year <= 80 ? 2000 : 1900) + year, month, day);
@@ -202,7 +202,7 @@ namespace SOLSALIA.Metering.MBus
                 int month = ((int)((val & 0x0F000000) >> 24));
                 int year = ((int)((val & 0xF0E00000) >> 25 | (val & 0xE00000) >> 21));
 
-                if (day == 0 || month == 0)
+                if (day == 0 || month == 0 || month > 12 || hour > 23 || min > 59 || day > DateTime.DaysInMonth((year <= 80 ? 2000 : 1900) + year, month))
                     return null;
                 else
                     return new DateTime((year <= 80 ? 2000 : 1900) + year, month, day, hour, min, 0);
@@ -289,6 +289,22 @@ namespace SOLSALIA.Metering.MBus
                     }
                 case TypeLength.Real32:
                     return 0L;
+                case TypeLength.VariableLength:
+                    {
+                        if (variableLengthType == VariableLengthType.BinaryNumber)
+                        {
+                            long binary = (sbyte)data[data.Length - 1];
+                            for (int i = data.Length - 2; i >= 0; i--)
+                            {
+                                binary = binary << 8 | data[i];
+                            }
+                            return binary;
+                        }
+                        if (!CheckValidBcd(data, 0, data.Length))
+                            return 0L;
+                        var bcd = BcdConversion.BcdToLong(data, 0, data.Length, !this.lsbFirst);
+                        return variableLengthType == VariableLengthType.NegativBcd ? -bcd : bcd;
+                    }
             }
             return 0L;
         }

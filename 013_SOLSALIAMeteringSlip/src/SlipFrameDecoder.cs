@@ -72,6 +72,8 @@ namespace SOLSALIA.Metering.Slip
                         switch (c)
                         {
                             case END:
+                                if (payload.Count == 0)
+                                    break; // an END right after an END starts the frame
                                 state = ParserState.Start;
                                 return payload.ToArray();
 

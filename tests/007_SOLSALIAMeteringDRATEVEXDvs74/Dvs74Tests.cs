@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Net.Sockets;
+using System.Numerics;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -76,8 +78,72 @@ namespace Tests.Dvs74
             Assert.Equal(new[] { 500m, 750m, 1000m, 1250m, 1500m }, profile.Channels[0].Values.Select(v => v.Value));
             Assert.Equal(new DateTime(2024, 1, 1, 0, 30, 0, DateTimeKind.Utc), profile.Channels[1].Values[0].Timestamp);
             Assert.Equal(1500m, profile.Channels[1].Values[4].Value);
+            var withBlankLine = ProfileConversion.Convert(new MemoryStream(Encoding.ASCII.GetBytes("P.01(2240101003000)(00)(15)(1)(1.5)(kW)\r\n(0.5)\r\n\r\n")));
+            Assert.Equal(500m, Assert.Single(withBlankLine.Channels[0].Values).Value);
 
             await communication.Close(token);
+        }
+
+        [Fact]
+        public async Task ModeCSessionOverEchoingSevenEvenLine()
+        {
+            meter.Password = "123456";
+            var client = new TcpClient();
+            await client.ConnectAsync("127.0.0.1", meter.Port);
+            var communication = new Iec1107MeterCommunicationAsync(new SevenEvenEchoLine(client), new DefaultIec1107Device(), false, null);
+
+            await communication.OpenModeC(string.Empty, "123456", string.Empty, token);
+            Assert.Equal("/DRX5DVS74", communication.LastReceivedIdent);
+            Assert.Equal("000123.456", await communication.ReadParam("01-00:01.08.00.FF", token));
+        }
+
+        /// <summary>A line in 7 data bits with even parity that echoes every byte the client sends.</summary>
+        private class SevenEvenEchoLine : TcpCommStreamAsync
+        {
+            private readonly Queue<byte> echo = new Queue<byte>();
+
+            public SevenEvenEchoLine(TcpClient client) : base(client)
+            {
+            }
+
+            public override async Task<int> ReadAsync(byte[] buffer, int offset, int count, CancellationToken token)
+            {
+                var read = 0;
+                while (echo.Count > 0 && read < count)
+                {
+                    buffer[offset + read++] = echo.Dequeue();
+                }
+
+                if (read > 0)
+                {
+                    return read;
+                }
+
+                read = await base.ReadAsync(buffer, offset, count, token);
+                for (var i = offset; i < offset + read; i++)
+                {
+                    buffer[i] |= (byte)(BitOperations.PopCount(buffer[i]) % 2 << 7);
+                }
+
+                return read;
+            }
+
+            public override Task WriteAsync(byte[] buffer, int offset, int count, CancellationToken token)
+            {
+                var sent = buffer.Skip(offset).Take(count).ToArray();
+                foreach (var b in sent)
+                {
+                    echo.Enqueue(b);
+                }
+
+                return base.WriteAsync(sent.Select(b => (byte)(b & 0x7F)).ToArray(), 0, count, token);
+            }
+
+            public override void DiscardInBuffer()
+            {
+                echo.Clear();
+                base.DiscardInBuffer();
+            }
         }
 
         [Fact]

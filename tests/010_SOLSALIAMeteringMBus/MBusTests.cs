@@ -53,6 +53,52 @@ namespace Tests.MBus
             var values = ConvertValues(heat);
             Assert.Equal((120L, Unit.CubicMeterPerHourUncorrected, -3), (Convert.ToInt64(values[0].Value), values[0].Unit, values[0].Scaler));
             Assert.Equal((-250L, Unit.DegreeCelsius, -2), (Convert.ToInt64(values[1].Value), values[1].Unit, values[1].Scaler));
+
+            var empty = new OmsTelegram();
+            Assert.True(empty.SetData(Convert.FromHexString("4443047856341201077A2A000000")));
+            Assert.Empty(empty.VariableDataBlocks);
+
+            var header = new AuthenticationLayerHeader();
+            header.Read(0x90, new MemoryStream(Convert.FromHexString("0201020304AABB0211223344")));
+            Assert.Equal(Convert.FromHexString("11223344"), header.MAC);
+        }
+
+        [Fact]
+        public void ConvertsVariableLengthNumbersDurationsAndInvalidDates()
+        {
+            var telegram = new OmsTelegram();
+            Assert.True(telegram.SetData(Convert.FromHexString("4443047856341201077A2A0000000D13C35634120D13D234120D13E2FEFF046D1E0A313D02741000")));
+            var values = ConvertValues(telegram);
+            Assert.Equal(new object[] { 123456L, -1234L, -2L, 0x3D310A1EL, 16L }, values.Select(v => v.Value));
+            Assert.Equal(new ObisId(0x838301FFUL), values[4].Id);
+        }
+
+        [Fact]
+        public void Mode7TelegramWithoutVerificationBytesIsNotDecrypted()
+        {
+            const string counter = "01000000", header = "7A2A00200700";
+            var data = new string('0', 64);
+            var mac = SOLSALIA.Common.Crypto.Aes128.Cmac(SOLSALIA.Common.Crypto.Aes128.Cmac(Key, Convert.FromHexString("01" + counter + "78563412" + "07070707070707")),
+                Convert.FromHexString("25" + counter + header + data));
+            var telegram = new OmsTelegram();
+            Assert.True(telegram.SetData(Convert.FromHexString("444304785634120107900F002C25" + counter + Convert.ToHexString(mac, 0, 8) + header + data)));
+            Assert.False(telegram.Decrypt(Key));
+        }
+
+        [Fact]
+        public void ExpandedLinkLayerDecryptsInCounterMode()
+        {
+            byte[] Decrypt(byte[] data)
+            {
+                var header = new ExpandedLinkLayerHeader();
+                header.Read(0x8D, new MemoryStream(Convert.FromHexString("204304785634120107010203040501").Concat(data).ToArray()));
+                return header.Decrypt(Key, Convert.FromHexString("4304"), Convert.FromHexString("78563412"));
+            }
+
+            var keyStream = Decrypt(new byte[20]);
+            var data = Enumerable.Range(0, 20).Select(i => (byte)(i < 2 ? 0 : i)).ToArray();
+            Assert.Equal(20, keyStream.Length);
+            Assert.Equal(keyStream.Select((k, i) => (byte)(k ^ data[i])), Decrypt(data));
         }
 
         [Theory]
@@ -80,6 +126,18 @@ namespace Tests.MBus
             Assert.True(shortFrame.SetData(Convert.FromHexString("105BFE5916")));
             Assert.Equal(0xFE, shortFrame.Address);
             Assert.Equal(TelegramDirection.Calling, shortFrame.Direction);
+
+            var serialized = new List<byte>();
+            shortFrame.Serialize(serialized);
+            Assert.Equal("105BFE5916", Convert.ToHexString(serialized.ToArray()));
+
+            var built = new MBusTelegram(0x7B, 0xFE);
+            Assert.Equal((0xFE, TelegramDirection.Calling), (built.Address, built.Direction));
+            built.Address = 5;
+            serialized.Clear();
+            built.Serialize(serialized);
+            Assert.Equal("107B058016", Convert.ToHexString(serialized.ToArray()));
+
         }
 
         [Fact]

@@ -22,6 +22,11 @@ namespace Tests.Slip
             Assert.Null(decoder.Decode());
             decoder.SetData(data, 4, data.Length - 4);
             Assert.Equal("01C0DB02", Convert.ToHexString(decoder.Decode()));
+
+            var fromMidFrame = Convert.FromHexString("1122C0C03344C0C055C0");
+            decoder.SetData(fromMidFrame, 0, fromMidFrame.Length);
+            Assert.Equal("3344", Convert.ToHexString(decoder.Decode()));
+            Assert.Equal("55", Convert.ToHexString(decoder.Decode()));
         }
     }
 }

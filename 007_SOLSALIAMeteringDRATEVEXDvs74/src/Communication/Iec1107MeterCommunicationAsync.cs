@@ -635,11 +635,11 @@ namespace SOLSALIA.Metering.DRATEVEX.Dvs74.Communication
                     stream.DiscardInBuffer();
                 }
 
-                var timeoutCts = new CancellationTokenSource(opticalPort ? TimeSpan.FromMilliseconds(1750) : deviceSpecifica.DefaultTimeout);
+                using var timeoutCts = new CancellationTokenSource(opticalPort ? TimeSpan.FromMilliseconds(1750) : deviceSpecifica.DefaultTimeout);
                 try
                 {
                     Trace.WriteLine("ReadIdent... ");
-                    var combindedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token, timeoutCts.Token);
+                    using var combindedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token, timeoutCts.Token);
                     LastReceivedIdent = await ReadIdent(currentAddress, null, combindedTokenSource.Token);
                     Trace.WriteLine("ReadIdent Finished");
                     if (LastReceivedIdent != null)
@@ -751,7 +751,7 @@ namespace SOLSALIA.Metering.DRATEVEX.Dvs74.Communication
                                 {
                                     state = ReadState.SohReceived;
                                     bccCalc.Reset();
-                                    data.Position = 0;
+                                    data.SetLength(0);
                                 }
                                 else
                                 {
@@ -931,8 +931,8 @@ namespace SOLSALIA.Metering.DRATEVEX.Dvs74.Communication
         private async Task<int> Read(byte[] buffer, int offset, int count,
             TimeSpan timeout, CancellationToken token)
         {
-            var timeoutTokenSource = new CancellationTokenSource(timeout);
-            var combindedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token, timeoutTokenSource.Token);
+            using var timeoutTokenSource = new CancellationTokenSource(timeout);
+            using var combindedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token, timeoutTokenSource.Token);
 
             try
             {
@@ -976,13 +976,14 @@ namespace SOLSALIA.Metering.DRATEVEX.Dvs74.Communication
 
         private async Task Write(byte[] buffer, int offset, int count, CancellationToken token)
         {
-            var timeoutTokenSource = new CancellationTokenSource(deviceSpecifica.DefaultTimeout);
-            var combindedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token, timeoutTokenSource.Token);
+            using var timeoutTokenSource = new CancellationTokenSource(deviceSpecifica.DefaultTimeout);
+            using var combindedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token, timeoutTokenSource.Token);
 
             try
             {
                 if (convertParity)
                 {
+                    buffer = (byte[])buffer.Clone();
                     for (var i = offset; i < (offset + count); i++)
                     {
                         if (IsEvenParity(buffer[i]))

@@ -57,7 +57,9 @@ namespace SOLSALIA.Metering.DRATEVEX.Dvs74.Conversion
                 else if (entryInfos != null)
                 {
                     string[] values = line.Split(LineSplitter, StringSplitOptions.RemoveEmptyEntries);
-                    for (int i = 0; i < entryInfos.Length; i++)
+                    if (values.Length == 0)
+                        continue;
+                    for (int i = 0; i < entryInfos.Length && i < values.Length; i++)
                     {
                         decimal value;
                         if (decimal.TryParse(values[i], NumberStyles.Float, ValueNumberFormatInfo, out value))

@@ -89,6 +89,11 @@ namespace SOLSALIA.Metering.MBus.OMS
             MessageCounter = new byte[4];
             stream.Read(MessageCounter, 0, 4);
 
+            if ((MessageControlField & (byte)AflMessageControlField.Kif) != 0)
+            {
+                stream.Read(new byte[2], 0, 2);
+            }
+
             if ((MessageControlField & (byte)AflMessageControlField.MessageLength) != 0)
             {
                 MessageLengthInMessagePresent = true;

@@ -209,7 +209,7 @@ namespace SOLSALIA.Metering.MBus.OMS
                     EncryptedData[16]
                 };
 
-                for (int i = 0; i < 15; i++)
+                for (int i = 0; i < 14; i++)
                 {
                     allEncrytedData[i + 12 + 6] = 0x00;
                 }
@@ -273,7 +273,7 @@ namespace SOLSALIA.Metering.MBus.OMS
 
                     var m2 = new byte[length];
                     Array.Copy(EncryptedData, index2, m2, 0, length);
-                    var decoded2 = ks.Select((x, j) => (byte)(x ^ m2[j])).ToArray();
+                    var decoded2 = m2.Select((x, j) => (byte)(x ^ ks[j])).ToArray();
                     Array.Copy(decoded2, 0, decoded, index2, length);
                     byte[] a2 = {
                         0x01,

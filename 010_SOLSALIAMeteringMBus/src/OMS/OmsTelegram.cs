@@ -110,7 +110,7 @@ namespace SOLSALIA.Metering.MBus.OMS
                 return false;
             }
 
-            ParseApplicationData(dataBlocks, dataBlocks[0] == EncryptionVerification ? 2 : 0);
+            ParseApplicationData(dataBlocks, dataBlocks.Length > 0 && dataBlocks[0] == EncryptionVerification ? 2 : 0);
             return true;
         }
 
@@ -244,7 +244,7 @@ namespace SOLSALIA.Metering.MBus.OMS
                 case OmsEncryptionMode.Mode5:
                     return DecryptOmsMode5(key);
                 case OmsEncryptionMode.Mode7:
-                    return DecryptOmsMode7(key);
+                    return authentificationFragmentationLayer != null && DecryptOmsMode7(key);
                 default:
                     return false;
             }
@@ -330,9 +330,9 @@ namespace SOLSALIA.Metering.MBus.OMS
                 new byte[0x10],
                 transportLayer.ConfigurationField.NumberOfEncryptedBlocks);
 
-            if (decryptedData[0] != EncryptionVerification)
+            if (decryptedData.Count == 0 || decryptedData[0] != EncryptionVerification)
             {
-                return true;
+                return false;
             }
 
             ParseApplicationData(decryptedData, 2);
