@@ -156,7 +156,7 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
 
 		/// <summary>
 		/// The TLS client of a meter connection: the cipher suites of CypherSuites, the meter's chain to the validation
-		/// callback (no handler accepts) and the client certificate with its ECDSA key.
+		/// callback (no handler refuses) and the client certificate with its ECDSA key.
 		/// </summary>
 		private class BaseMeterTlsClient : DefaultTlsClient, TlsAuthentication {
 			private readonly BaseMeterDevice device;
@@ -179,7 +179,7 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
 			public void NotifyServerCertificate(Certificate serverCertificate) {
 				serverCertificates = new X509CertificateCollection(serverCertificate.GetCertificateList().Select(c => (X509Certificate)X509CertificateLoader.LoadCertificate(c.GetEncoded())).ToArray());
 				var validation = device.ServerCertificateValidationCallback;
-				if (validation != null && !validation(serverCertificates)) {
+				if (validation == null || !validation(serverCertificates)) {
 					throw new TlsFatalAlert(AlertDescription.bad_certificate);
 				}
 			}

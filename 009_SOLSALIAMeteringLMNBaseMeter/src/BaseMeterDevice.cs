@@ -248,7 +248,7 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
 			await Task.WhenAny(finished, Task.Delay(Timeout.Infinite, request.CancellationToken));
 			if (!finished.IsCompleted) {
 				request.Exception = new TimeoutException(request.Type + " request timed out");
-				request.Values.ForEach(v => v.Value = ResultCode.Error);
+				request.Values.ForEach(v => v.Value ??= ResultCode.Error);
 			}
 			return request;
 		}

@@ -147,7 +147,7 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
             var requestFile = new List<Message>();
             AddOpenRequestMessage(device, requestFile);
             if (!AddProcParamRequestMessage(device, register, requestFile)) {
-                return null;
+                return ResultCode.UnsupportedRegister;
             }
             AddCloseRequestMessage(requestFile);
 
@@ -159,8 +159,8 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
                 await device.WriteAsync(SmlFile.Write(requestFile, true), token);
                 for (int c = 0; c < 3 && !token.IsCancellationRequested; c++) {
                     Trace.WriteLine("Received Register: wait for response");
-                    var ctsTimeout = new CancellationTokenSource(3000);
-                    var ctsAll = CancellationTokenSource.CreateLinkedTokenSource(token, ctsTimeout.Token);
+                    using var ctsTimeout = new CancellationTokenSource(3000);
+                    using var ctsAll = CancellationTokenSource.CreateLinkedTokenSource(token, ctsTimeout.Token);
                     try {
                         file = await device.ReadAsync(ctsAll.Token);
                         if (file != null) {
@@ -371,7 +371,8 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
                     }
 
                     this.OnStatusChanged(LocalMeterNetworkStatus.DeviceCommunication);
-                    var requestCtsToken = CancellationTokenSource.CreateLinkedTokenSource(deviceRequest.CancellationToken, cts.Token).Token;
+                    using var requestCts = CancellationTokenSource.CreateLinkedTokenSource(deviceRequest.CancellationToken, cts.Token);
+                    var requestCtsToken = requestCts.Token;
                     if (requestCtsToken.IsCancellationRequested) {
                         deviceRequest.FinshedEvent.Set();
                         continue;
@@ -399,8 +400,8 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
                         try {
                             var registers = deviceRequest.Values.Select(value => value.Register).ToArray();
                             var values = await this.ReadRegisters(deviceRequest.Device, registers, requestCtsToken);
-                            for (int i = 0; i < values.Length; i++) {
-                                deviceRequest.Values[i].Value = values[i];
+                            for (int i = 0; i < deviceRequest.Values.Count; i++) {
+                                deviceRequest.Values[i].Value = values.Length == 1 && values[0] is ResultCode ? values[0] : i < values.Length ? values[i] : ResultCode.Error;
                             }
                         }
                         catch (Exception ex) {
@@ -434,7 +435,12 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
                         }
                     }
                     else if (deviceRequest.Type == DeviceRequestType.Action) {
-                        deviceRequest.ActionResult = await deviceRequest.Action(deviceRequest.Device);
+                        try {
+                            deviceRequest.ActionResult = await deviceRequest.Action(deviceRequest.Device);
+                        }
+                        catch (Exception ex) {
+                            deviceRequest.Exception = ex;
+                        }
                     }
                     else {
                         foreach (var value in deviceRequest.Values) {
@@ -451,9 +457,10 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
                                         }
                                         break;
                                     case DeviceRequestType.Connect:
-                                        var ctsTimeout = new CancellationTokenSource(ConnectTimeout);
-                                        var ctsLinked = CancellationTokenSource.CreateLinkedTokenSource(requestCtsToken, ctsTimeout.Token);
-                                        value.Value = await deviceRequest.Device.InternalConnect(value.Value as ConnectParams, ctsLinked.Token);
+                                        using (var ctsTimeout = new CancellationTokenSource(ConnectTimeout))
+                                        using (var ctsLinked = CancellationTokenSource.CreateLinkedTokenSource(requestCtsToken, ctsTimeout.Token)) {
+                                            value.Value = await deviceRequest.Device.InternalConnect(value.Value as ConnectParams, ctsLinked.Token);
+                                        }
                                         if ((bool)value.Value) {
                                             checkDevicesStopwatch.Restart();
                                         }

@@ -99,7 +99,7 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
 			if (scalerUnit == null)
 				return null;
 
-			var value = valueList[0].Value as Int64? ?? (Int64?) (valueList[0].Value as UInt64?);
+			var value = (Double?) (valueList[0].Value as Int64?) ?? (valueList[0].Value as UInt64?);
 			if (value == null)
 				return null;
 

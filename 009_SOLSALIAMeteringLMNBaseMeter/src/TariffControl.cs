@@ -142,8 +142,7 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
 			if (result != ResultCode.Ok)
 				throw new RequestFailedException(RegisterIds.SetTariff, result);
 
-			if (timer != null)
-				timer.Change(UpdateInterval, -1);
+			timer?.Change(UpdateInterval, -1);
 		}
 
 		void OnUpdateTimer(object state)
@@ -162,8 +161,7 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
 
 			ResultCode c = device.WriteRegisterAsync(RegisterIds.SetTariff, tariffSignalToKeep == true).Result;
 
-			if (timer != null)
-				timer.Change(UpdateInterval, -1);
+			timer?.Change(UpdateInterval, -1);
 		}
 	}
 }

@@ -64,7 +64,7 @@ namespace SolsaliaFrameParser
                     return retVal;
                 }
             }
-            public int Snr => DataRaw[6];
+            public int Snr => (sbyte)DataRaw[6];
 
             byte t => DataRaw[7];
             public MessageType MessageType => (MessageType)(t & 0x07);

@@ -61,12 +61,12 @@ namespace LoRaLib
             while (entryDayBeginning.Day == dayOfFirstRaster)
             {
                 entryDayBeginning = entryDayBeginning.Add(raster);
-                if ((time - entryDayBeginning).Duration() < raster)
+                if ((time - entryDayBeginning).Duration() <= raster / 2)
                 {
                     return entryDayBeginning;
                 }
 
-                if ((time - lastRasterStep).Duration() < raster)
+                if ((time - lastRasterStep).Duration() <= raster / 2)
                 {
                     return lastRasterStep;
                 }

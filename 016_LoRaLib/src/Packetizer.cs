@@ -252,6 +252,11 @@ namespace LoRaLib
                     throw new ArgumentNullException(nameof(appKey));
                 }
 
+                if (rawPacketBytes.Length < 19)
+                {
+                    throw new ArgumentException("Input buffer not long enough");
+                }
+
                 phyPayload.MacJoinRequest = new MacJoinRequest();
                 phyPayload.MacJoinRequest.AppEui = rawPacketBytes.Skip(1).Take(8).ToArray();
                 pos += 8;

@@ -22,6 +22,8 @@ namespace Tests.LmnBaseMeter
         {
             var device = await Start();
             var client = NewCertificate("client");
+            Assert.False(await device.ConnectTlsSmlAsync(client.Certificate, client.Key).WaitAsync(Wait));
+
             byte[] shownCertificate = null;
             device.ServerCertificateValidationCallback += chain => { shownCertificate = chain[0].GetRawCertData(); return true; };
 
@@ -79,6 +81,7 @@ namespace Tests.LmnBaseMeter
                 meter.Disconnect(10);
                 Assert.False(meter.Connected);
                 Assert.Equal(ResultCode.NotConnected, meter.ReadRegister(RegisterIds.ActiveEnergyPlus).ResultCode);
+                Assert.All(meter.ReadRegisters(new[] { RegisterIds.ActiveEnergyPlus, RegisterIds.CurrentActivePower }), v => Assert.Equal(ResultCode.NotConnected, v.ResultCode));
 
                 Meter.Answering = false;
                 Assert.False(meter.ConnectSml(2));

@@ -75,6 +75,28 @@ namespace Tests.Sml
         }
 
         [Fact]
+        public void ReadsMessageFromStreamDeliveringSingleBytes()
+        {
+            var message = new Message();
+            message.Read(new SingleByteStream(Convert.FromHexString(ResponseFile)[8..]));
+            Assert.Equal("DZG-BMVIEW", Encoding.ASCII.GetString(message.OpenResponse.ClientId));
+            Assert.Equal(ServerId, message.OpenResponse.ServerId);
+        }
+
+        /// <summary>A stream that hands out at most one byte a read, as a serial line may.</summary>
+        private class SingleByteStream : MemoryStream
+        {
+            public SingleByteStream(byte[] data) : base(data)
+            {
+            }
+
+            public override int Read(byte[] buffer, int offset, int count)
+            {
+                return base.Read(buffer, offset, Math.Min(count, 1));
+            }
+        }
+
+        [Fact]
         public void ReadsListResponse()
         {
             var messages = SmlFile.Read(Convert.FromHexString(

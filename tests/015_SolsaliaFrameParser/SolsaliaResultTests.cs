@@ -40,8 +40,9 @@ namespace Tests.Solsalia
         [Fact]
         public void ParsesStatus()
         {
-            var status = Assert.IsType<SolsaliaStatus>(Parse("0169000403020180EE360080009265E80300009CFF070B02"));
+            var status = Assert.IsType<SolsaliaStatus>(Parse("0169000403020180EE360080009265E80300009CFFF90B02"));
             Assert.Equal(-100, status.LastReceivedPacket.Rssi);
+            Assert.Equal(-7, status.LastReceivedPacket.Snr);
             Assert.Equal(2, status.NumberOfConnectedDevices);
             Assert.Equal(new DateTime(2024, 1, 1, 0, 0, 0, DateTimeKind.Utc), status.DeviceTime);
         }

@@ -35,6 +35,17 @@ namespace Tests.LoRa
             Assert.Equal(1, header.FCnt);
             Assert.False(header.FCtrlAck);
             Assert.True(Packetizer.CheckMic(Convert.FromHexString(Uplink), PacketDirection.Uplink, header, NwkSKey));
+
+            phy.MessageType = MessageType.ConfirmedDataUp;
+            Assert.Equal(MessageType.ConfirmedDataUp, phy.MessageType);
+        }
+
+        [Fact]
+        public void ClosestRasterStep()
+        {
+            var hour = TimeSpan.FromHours(1);
+            Assert.Equal(new DateTime(2024, 1, 1, 0, 0, 0), new DateTime(2024, 1, 1, 0, 10, 0).GetClosestInRaster(hour));
+            Assert.Equal(new DateTime(2024, 1, 1, 11, 0, 0), new DateTime(2024, 1, 1, 10, 50, 0).GetClosestInRaster(hour));
         }
 
         [Fact]

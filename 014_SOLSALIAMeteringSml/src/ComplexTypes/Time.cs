@@ -48,7 +48,7 @@ namespace SOLSALIA.Metering.Sml.ComplexTypes {
 
 		public Time(DateTime time) : this() {
 			Type = TimeType.Timestamp;
-			Timestamp = (UInt32)(time - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
+			Timestamp = (UInt32)(time.ToUniversalTime() - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
 		}
 
 		public DateTime LocalTime {

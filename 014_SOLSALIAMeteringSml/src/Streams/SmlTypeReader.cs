@@ -549,7 +549,8 @@ namespace SOLSALIA.Metering.Sml.Streams
                 // ensure data buffer
                 if (dataLength > dataBytes.Length)
                     dataBytes = new byte[dataLength];
-                stream.Read(dataBytes, 0, dataLength);
+                if (stream.ReadAtLeast(dataBytes.AsSpan(0, dataLength), dataLength, false) < dataLength)
+                    throw new UnexpectedEndOfSmlStream();
             }
             else
             {
@@ -574,7 +575,8 @@ namespace SOLSALIA.Metering.Sml.Streams
                         dataBytes = new byte[dataLength];
                 }
                 // read data
-                stream.Read(dataBytes, 0, dataLength);
+                if (stream.ReadAtLeast(dataBytes.AsSpan(0, dataLength), dataLength, false) < dataLength)
+                    throw new UnexpectedEndOfSmlStream();
             }
             return true;    // exists field
         }

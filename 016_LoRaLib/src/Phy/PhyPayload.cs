@@ -21,11 +21,11 @@ namespace LoRaLib.Phy
             set
             {
                 var val = (byte)value;
-                this.Mhdr = (byte)(this.Mhdr | (val << 5));
+                this.Mhdr = (byte)(this.Mhdr & 0x1F | (val << 5));
             }
         }
 
-        public int MajorFrameFormat => (this.Mhdr & 1);
+        public int MajorFrameFormat => (this.Mhdr & 3);
 
         public MacPayload MacPayload { get; set; }
 
