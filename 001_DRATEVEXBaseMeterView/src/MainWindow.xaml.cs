@@ -71,7 +71,17 @@ namespace DRATEVEX.BaseMeter.View
             }
 
             var productionMode = App.Arguments.ProductionMode;
-            var rows = await Task.Run(() => ReadRegisters(meter, productionMode));
+            List<RegisterValue> rows;
+            try
+            {
+                rows = await Task.Run(() => ReadRegisters(meter, productionMode));
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(this, ex.Message, Properties.Resources.Title_Error, MessageBoxButton.OK, MessageBoxImage.Error);
+                return;
+            }
+
             if (rows == null)
             {
                 MessageBox.Show(this, Properties.Resources.Label_ServerIdNotReachable, Properties.Resources.Title_Error, MessageBoxButton.OK, MessageBoxImage.Error);

@@ -204,7 +204,7 @@ namespace SOLSALIA.Common.Units
       new BaseUnitInfo { Unit = Unit.Volt, Symbol = "V", Name = "volt", Prefix = SiPrefix.Base },
       new BaseUnitInfo { Unit = Unit.AmpereHour, Symbol = "Ah", Name = "amperer hour", Prefix = SiPrefix.Base },
       new BaseUnitInfo { Unit = Unit.Year, Symbol = "a", Name = "year" },
-      new BaseUnitInfo { Unit = Unit.Month, Symbol = "mo", Name = "year" },
+      new BaseUnitInfo { Unit = Unit.Month, Symbol = "mo", Name = "month" },
       new BaseUnitInfo { Unit = Unit.Week, Symbol = "wk", Name = "week" },
       new BaseUnitInfo { Unit = Unit.Day, Symbol = "d", Name = "day" },
       new BaseUnitInfo { Unit = Unit.Hour, Symbol = "h", Name = "hour" },
@@ -223,8 +223,9 @@ namespace SOLSALIA.Common.Units
       new BaseUnitInfo { Unit = Unit.CubicMeterPerHourUncorrected, Symbol = "m³/h", Name = "cubic meter per hour", },
       new BaseUnitInfo { Unit = Unit.CubicMeterPerHourCorrected, Symbol = "m³/h", Name = "cubic meter per hour", },
       new BaseUnitInfo { Unit = Unit.CubicMeterPerDayUncorrected, Symbol = "m³/d", Name = "cubic meter per day",  },
+      new BaseUnitInfo { Unit = Unit.CubicMeterPerDayCorrected, Symbol = "m³/d", Name = "cubic meter per day",  },
       new BaseUnitInfo { Unit = Unit.Litre, Symbol = "l", Name = "liter", Prefix = SiPrefix.Base},
-      new BaseUnitInfo { Unit = Unit.KiloGram, Symbol = "kg", Name = "liter", Prefix = SiPrefix.Kilo, BaseSymbol = "g" },
+      new BaseUnitInfo { Unit = Unit.KiloGram, Symbol = "kg", Name = "kilogram", Prefix = SiPrefix.Kilo, BaseSymbol = "g" },
       new BaseUnitInfo { Unit = Unit.Newton, Symbol = "N", Name = "newton", Prefix = SiPrefix.Base, }, 
       new BaseUnitInfo { Unit = Unit.NewtonMeter, Symbol = "Nm", Name = "newtonmeter", },
       new BaseUnitInfo { Unit = Unit.Pascal, Symbol = "Pa", Name = "pascal", Prefix = SiPrefix.Base, }, 
@@ -251,7 +252,7 @@ namespace SOLSALIA.Common.Units
       new BaseUnitInfo { Unit = Unit.JoulePerCubicmeter, Symbol = "J/m³", Name = "", Prefix = SiPrefix.Base, }, 
       new BaseUnitInfo { Unit = Unit.MolePercent, Symbol = "Mol %", Name = "mole percent", }, 
       new BaseUnitInfo { Unit = Unit.GramPerCubicmeter, Symbol = "g/m³", Name = "gram per cubic meter", Prefix = SiPrefix.Base, }, 
-      new BaseUnitInfo { Unit = Unit.PascalSecond, Symbol = "Pa s", Name = "gram per cubic meter", }, 
+      new BaseUnitInfo { Unit = Unit.PascalSecond, Symbol = "Pa s", Name = "pascal second", }, 
     };
 
 

@@ -73,8 +73,8 @@ namespace SOLSALIA.Common.XModem
 
         private async Task<byte> ReceiveByte(TimeSpan timeout, CancellationToken token)
         {
-            var timeoutTokenSource = new CancellationTokenSource(timeout);
-            var mainTokenSource = CancellationTokenSource.CreateLinkedTokenSource(timeoutTokenSource.Token, token);
+            using var timeoutTokenSource = new CancellationTokenSource(timeout);
+            using var mainTokenSource = CancellationTokenSource.CreateLinkedTokenSource(timeoutTokenSource.Token, token);
             var buffer = new byte[1];
             try 
             {

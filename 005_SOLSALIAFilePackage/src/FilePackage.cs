@@ -88,6 +88,11 @@ namespace SOLSALIA.FilePackage
                         zip.Entries.FirstOrDefault(
                             de => de.FileName == $"{contentFile.FileName.Substring(0, contentFile.FileName.IndexOf("/info.json"))}/data.bin");
 
+                    if (dataEntry == null)
+                    {
+                        throw new InvalidDataException("Missing data.bin beside " + contentFile.FileName);
+                    }
+
                     var contentFileInfoText = ExtractString(contentInfoFile);
 
                     var contentFileInfo = JsonConvert.DeserializeObject<ContentFile>(contentFileInfoText);
@@ -116,7 +121,7 @@ namespace SOLSALIA.FilePackage
                 {
                     if (entry.Data == null || entry.Data.Length == 0)
                     {
-                        if (string.IsNullOrWhiteSpace(entry.Version) || string.IsNullOrWhiteSpace(entry.TargetHardwareVersion)
+                        if (entry.Data == null || string.IsNullOrWhiteSpace(entry.Version) || string.IsNullOrWhiteSpace(entry.TargetHardwareVersion)
                             || string.IsNullOrWhiteSpace(entry.MinimalPresupposedVersion) || string.IsNullOrWhiteSpace(entry.Name))
                         {
                             throw new InvalidDataException("No data, name, version, hardware version or minimal presupposed version specified.");

@@ -170,7 +170,7 @@ namespace SOLSALIA.Metering.Obis
             }
 
             string prevalue = GetPrevalue(obisId);
-            return string.IsNullOrEmpty(prevalue) ? description : description + ", " + prevalue;
+            return string.IsNullOrEmpty(description) || string.IsNullOrEmpty(prevalue) ? description : description + ", " + prevalue;
         }
 
         private static string ConvertHeat(ObisId obisId)
@@ -204,7 +204,7 @@ namespace SOLSALIA.Metering.Obis
             }
 
             string prevalue = GetPrevalue(obisId);
-            return string.IsNullOrEmpty(prevalue) ? description : description + ", " + prevalue;
+            return string.IsNullOrEmpty(description) || string.IsNullOrEmpty(prevalue) ? description : description + ", " + prevalue;
         }
 
         private static string ConvertElectricity(ObisId obisId)

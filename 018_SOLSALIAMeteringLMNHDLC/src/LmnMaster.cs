@@ -85,6 +85,9 @@ namespace SOLSALIA.Metering.LMN.HDLC
             return found;
         }
 
+        /// <summary>
+        /// Runs the presence check and returns the known devices that still answer it; the caller drops the others.
+        /// </summary>
         public async Task<IEnumerable<DeviceInfo>> DiscoverDisconnectedDevices(IEnumerable<DeviceInfo> known, CancellationToken token)
         {
             var present = (await CheckPresenceAsync(token)).Select(f => f.Source).ToList();

@@ -76,7 +76,8 @@ namespace SOLSALIA.Metering.Ipt.Client
                 int dataLen = ((int)this.data.Length) - (this.blockSize * this.nextBlock);
                 if (dataLen <= 0)
                 {
-                    return null;
+                    currentState = PushState.SendChannelCloseRequest;
+                    return NextMessage();
                 }
                 this.blockData = new byte[dataLen];
                 this.data.Read(this.blockData, 0, dataLen);
