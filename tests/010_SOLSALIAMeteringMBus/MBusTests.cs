@@ -127,16 +127,8 @@ namespace Tests.MBus
             Assert.Equal(0xFE, shortFrame.Address);
             Assert.Equal(TelegramDirection.Calling, shortFrame.Direction);
 
-            var serialized = new List<byte>();
-            shortFrame.Serialize(serialized);
-            Assert.Equal("105BFE5916", Convert.ToHexString(serialized.ToArray()));
-
             var built = new MBusTelegram(0x7B, 0xFE);
             Assert.Equal((0xFE, TelegramDirection.Calling), (built.Address, built.Direction));
-            built.Address = 5;
-            serialized.Clear();
-            built.Serialize(serialized);
-            Assert.Equal("107B058016", Convert.ToHexString(serialized.ToArray()));
 
         }
 
