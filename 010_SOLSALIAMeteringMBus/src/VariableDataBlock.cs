@@ -248,10 +248,11 @@ namespace SOLSALIA.Metering.MBus
                 case TypeLength.Bcd6Digit:
                 case TypeLength.Bcd8Digit:
                 case TypeLength.Bcd12Digit:
+                case TypeLength.VariableLength when variableLengthType != VariableLengthType.BinaryNumber:
                 {
                     byte[] temp = new byte[this.data.Length];
                     Array.Copy(this.data, temp, this.data.Length);
-                    bool isNegative = false;
+                    bool isNegative = variableLengthType == VariableLengthType.NegativBcd;
                     if ((temp[temp.Length - 1] & 0xf0) == 0xf0)
                     {
                         isNegative = true;
@@ -291,19 +292,12 @@ namespace SOLSALIA.Metering.MBus
                     return 0L;
                 case TypeLength.VariableLength:
                     {
-                        if (variableLengthType == VariableLengthType.BinaryNumber)
+                        long binary = (sbyte)data[data.Length - 1];
+                        for (int i = data.Length - 2; i >= 0; i--)
                         {
-                            long binary = (sbyte)data[data.Length - 1];
-                            for (int i = data.Length - 2; i >= 0; i--)
-                            {
-                                binary = binary << 8 | data[i];
-                            }
-                            return binary;
+                            binary = binary << 8 | data[i];
                         }
-                        if (!CheckValidBcd(data, 0, data.Length))
-                            return 0L;
-                        var bcd = BcdConversion.BcdToLong(data, 0, data.Length, !this.lsbFirst);
-                        return variableLengthType == VariableLengthType.NegativBcd ? -bcd : bcd;
+                        return binary;
                     }
             }
             return 0L;
