@@ -34,7 +34,7 @@ namespace SOLSALIA.Common.Units
       if (powerDiff == 0)
         return value;
 
-      decimal factor = (decimal)Math.Pow(10d, (double)powerDiff);
+      decimal factor = (decimal)Math.Pow(10d, powerDiff);
       return factor * value;
     }
 
@@ -62,7 +62,7 @@ namespace SOLSALIA.Common.Units
         Unit = unitInfo.Info.Unit,
         Value = 
           powerDiff != 0 
-          ? value * (decimal)Math.Pow(10d, (double)powerDiff) 
+          ? value * (decimal)Math.Pow(10d, powerDiff) 
           : value,
       };
     }
