@@ -83,14 +83,13 @@ namespace SOLSALIA.FilePackage
 
                 foreach (var contentInfoFile in contentInfoFiles)
                 {
-                    var contentFile = contentInfoFile;
                     var dataEntry =
                         zip.Entries.FirstOrDefault(
-                            de => de.FileName == $"{contentFile.FileName.Substring(0, contentFile.FileName.IndexOf("/info.json"))}/data.bin");
+                            de => de.FileName == $"{contentInfoFile.FileName.Substring(0, contentInfoFile.FileName.IndexOf("/info.json"))}/data.bin");
 
                     if (dataEntry == null)
                     {
-                        throw new InvalidDataException("Missing data.bin beside " + contentFile.FileName);
+                        throw new InvalidDataException("Missing data.bin beside " + contentInfoFile.FileName);
                     }
 
                     var contentFileInfoText = ExtractString(contentInfoFile);
