@@ -13,7 +13,7 @@ namespace SOLSALIA.Metering.DRATEVEX.Dvs74
         EnergyDirectionL1 = 0x1000,
         EnergyDirectionL2 = 0x2000,
         EnergyDirectionL3 = 0x4000,
-        RotatingField = 32768u,
+        RotatingField = 0x8000,
         ReturnStop = 0x10000,
         CalibrationRelatedError = 0x20000,
         VoltageL1 = 0x40000,

@@ -19,7 +19,7 @@ namespace SOLSALIA.Metering.DRATEVEX.Dvs74.Communication
             if (end == -1)
                 end = data.Length;
 
-            byte result = 0; ;
+            byte result = 0;
             for (int i = start; i < end; i++)
             {
                 result ^= data[i];

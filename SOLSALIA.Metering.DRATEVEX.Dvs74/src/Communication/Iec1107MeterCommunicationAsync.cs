@@ -639,8 +639,8 @@ namespace SOLSALIA.Metering.DRATEVEX.Dvs74.Communication
                 try
                 {
                     Trace.WriteLine("ReadIdent... ");
-                    using var combindedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token, timeoutCts.Token);
-                    LastReceivedIdent = await ReadIdent(currentAddress, null, combindedTokenSource.Token);
+                    using var combinedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token, timeoutCts.Token);
+                    LastReceivedIdent = await ReadIdent(currentAddress, null, combinedTokenSource.Token);
                     Trace.WriteLine("ReadIdent Finished");
                     if (LastReceivedIdent != null)
                     {
@@ -932,11 +932,11 @@ namespace SOLSALIA.Metering.DRATEVEX.Dvs74.Communication
             TimeSpan timeout, CancellationToken token)
         {
             using var timeoutTokenSource = new CancellationTokenSource(timeout);
-            using var combindedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token, timeoutTokenSource.Token);
+            using var combinedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token, timeoutTokenSource.Token);
 
             try
             {
-                var readCount = await stream.ReadAsync(buffer, offset, count, combindedTokenSource.Token);
+                var readCount = await stream.ReadAsync(buffer, offset, count, combinedTokenSource.Token);
 
                 if (convertParity)
                 {
@@ -977,7 +977,7 @@ namespace SOLSALIA.Metering.DRATEVEX.Dvs74.Communication
         private async Task Write(byte[] buffer, int offset, int count, CancellationToken token)
         {
             using var timeoutTokenSource = new CancellationTokenSource(deviceSpecifica.DefaultTimeout);
-            using var combindedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token, timeoutTokenSource.Token);
+            using var combinedTokenSource = CancellationTokenSource.CreateLinkedTokenSource(token, timeoutTokenSource.Token);
 
             try
             {
@@ -993,7 +993,7 @@ namespace SOLSALIA.Metering.DRATEVEX.Dvs74.Communication
                     }
                 }
 
-                await stream.WriteAsync(buffer, offset, count, combindedTokenSource.Token);
+                await stream.WriteAsync(buffer, offset, count, combinedTokenSource.Token);
             }
             catch (OperationCanceledException)
             {

@@ -16,7 +16,7 @@ namespace SOLSALIA.Metering.DRATEVEX.Dvs74.Conversion
 
         protected override void ParseValue(RegisterValue register, string valueText, string unitSymbol)
         {
-            if (register.Id == (ObisId)0x0100600501FFUL)
+            if (register.Id == Dvs74RegisterIds.StatusWord)
             {
                 try
                 {
