@@ -11,10 +11,9 @@ namespace SolsaliaFrameParser
         {
             if (input.Length < len) throw new ArgumentOutOfRangeException();
             int retVal = 0;
-            int i = 0;
             for (int j = 0; j < len; j++)
             {
-                retVal |= input[i++] << (j * 8);
+                retVal |= input[j] << (j * 8);
             }
 
             return retVal;

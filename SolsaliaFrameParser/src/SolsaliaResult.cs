@@ -24,19 +24,19 @@ namespace SolsaliaFrameParser
 
 		public byte[] ValuesRaw { get; set; }
 
-		public override Medium Medium =>(Medium)((this.HeaderRaw & 0b111000) >> 3);
+		public override Medium Medium =>(Medium)((this.HeaderRaw & (byte)Mask.b5_3) >> 3);
 
 		public override string MeterId => MeterIdRaw.ConvertToUint(4).ToString("00000000");
 
 		public override DateTime Time => DateTime.UtcNow;
 
-		public QualifierElectricity QualifierElectricity =>(QualifierElectricity)(this.HeaderRaw & 0b111);
-		public QualifierGas QualifierGas => (QualifierGas)(this.HeaderRaw & 0b111);
-		public QualifierHeat QualifierHeat => (QualifierHeat)(this.HeaderRaw & 0b111);
-		public QualifierWater QualifierWater => (QualifierWater)(this.HeaderRaw & 0b111);
-		public QualifierHotWater QualifierHotWater => (QualifierHotWater)(this.HeaderRaw & 0b111);
-		public QualifierHeatCostAllocator QualifierHeatCostAllocator => (QualifierHeatCostAllocator)(this.HeaderRaw & 0b111);
-		public QualifierTemperature QualifierTemperature => (QualifierTemperature)(this.HeaderRaw & 0b111);
+		public QualifierElectricity QualifierElectricity =>(QualifierElectricity)(this.HeaderRaw & (byte)Mask.b2_0);
+		public QualifierGas QualifierGas => (QualifierGas)(this.HeaderRaw & (byte)Mask.b2_0);
+		public QualifierHeat QualifierHeat => (QualifierHeat)(this.HeaderRaw & (byte)Mask.b2_0);
+		public QualifierWater QualifierWater => (QualifierWater)(this.HeaderRaw & (byte)Mask.b2_0);
+		public QualifierHotWater QualifierHotWater => (QualifierHotWater)(this.HeaderRaw & (byte)Mask.b2_0);
+		public QualifierHeatCostAllocator QualifierHeatCostAllocator => (QualifierHeatCostAllocator)(this.HeaderRaw & (byte)Mask.b2_0);
+		public QualifierTemperature QualifierTemperature => (QualifierTemperature)(this.HeaderRaw & (byte)Mask.b2_0);
 
 		public override List<RegisterValue> GetRegisterValues()
 		{

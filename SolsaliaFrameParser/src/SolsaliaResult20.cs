@@ -111,7 +111,7 @@ namespace SolsaliaFrameParser
                                     uint value2 = ValuesRaw.Skip(retValOfs).Take(4).ToArray().ConvertToUint(4);
                                     retValue.Add(new RegisterValue(
                                         Medium,
-                                        (byte)5,
+                                        (byte)QualifierElectricity._2_8_0,
                                         255,
                                         value2,
                                         this.Time));

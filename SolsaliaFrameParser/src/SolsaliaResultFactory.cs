@@ -45,7 +45,7 @@ namespace SolsaliaFrameParser
             get
             {
                 SolsaliaFrameType frameType = SolsaliaResultVersion0.GetFrameType(data);
-                if (frameType != 0) return null;
+                if (frameType != SolsaliaFrameType.FrameTypeMeterReadingMessage) return null;
                 return new SolsaliaResult20(Log, data);
             }
         }

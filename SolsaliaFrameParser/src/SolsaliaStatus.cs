@@ -66,9 +66,9 @@ namespace SolsaliaFrameParser
             }
             public int Snr => (sbyte)DataRaw[6];
 
-            byte t => DataRaw[7];
-            public MessageType MessageType => (MessageType)(t & 0x07);
-            public bool IsAck => (t & 0x8) == 0x8;
+            byte MessageTypeAndAck => DataRaw[7];
+            public MessageType MessageType => (MessageType)(MessageTypeAndAck & 0x07);
+            public bool IsAck => (MessageTypeAndAck & 0x8) == 0x8;
         }
 
 
@@ -81,9 +81,9 @@ namespace SolsaliaFrameParser
                 Raw = raw;
             }
 
-            public SessionInfoEnum SessionInfo => (SessionInfoEnum)(Raw & 0b0000_0111);
-            public NodeTypeEnum NodeType => (NodeTypeEnum)((Raw & 0b0001_1000 ) >> 3);
-            public ResetReasonEnum ResetReason => (ResetReasonEnum) ((Raw & 0b1110_0000) >> 5);
+            public SessionInfoEnum SessionInfo => (SessionInfoEnum)(Raw & (byte)Mask.b2_0);
+            public NodeTypeEnum NodeType => (NodeTypeEnum)((Raw & (byte)Mask.b4_3) >> 3);
+            public ResetReasonEnum ResetReason => (ResetReasonEnum) ((Raw & (byte)Mask.b7_5) >> 5);
         }
 
         public override Medium Medium => Medium.Status;
