@@ -176,7 +176,7 @@ namespace LoRaLib
                 Mhdr = rawPacketBytes[pos++],
             };
 
-            if ((MessageType)phyPayload.MessageType == MessageType.JoinRequest)
+            if (phyPayload.MessageType == MessageType.JoinRequest)
             {
                 phyPayload.MacJoinRequest = new MacJoinRequest();
                 if (rawPacketBytes.Length < 19)
@@ -245,7 +245,7 @@ namespace LoRaLib
                 Mhdr = rawPacketBytes[pos++],
             };
 
-            if ((MessageType)phyPayload.MessageType == MessageType.JoinRequest)
+            if (phyPayload.MessageType == MessageType.JoinRequest)
             {
                 if (appKey == null)
                 {
@@ -329,7 +329,7 @@ namespace LoRaLib
             byte[] bytesToHash = rawPacketBytes.Take(rawPacketBytes.Length - 4).ToArray();
 
             byte[] mic;
-            if ((MessageType) phyPayload.MessageType == MessageType.JoinRequest)
+            if (phyPayload.MessageType == MessageType.JoinRequest)
             {
                 mic = CalculateJoinReqMic(appKey, phyPayload.Mhdr, phyPayload.MacJoinRequest.AppEui,
                     phyPayload.MacJoinRequest.DevEui, phyPayload.MacJoinRequest.DevNonce);
@@ -493,8 +493,7 @@ namespace LoRaLib
 
         public static  UdpFrame DeserializeUdpFrame(byte[] buffer)
         {
-            var udpFrame = new UdpFrame(buffer);
-            return udpFrame;
+            return new UdpFrame(buffer);
         }
 
         /// <summary>
@@ -828,8 +827,7 @@ namespace LoRaLib
                         {
                             cs.Write(encMsg, 0, encMsg.Length);
                             cs.FlushFinalBlock();
-                            var clearMessageNew = ms.ToArray();
-                            return clearMessageNew;
+                            return ms.ToArray();
                         }
                     }
                 }
