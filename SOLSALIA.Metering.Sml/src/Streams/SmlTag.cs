@@ -26,7 +26,7 @@ namespace SOLSALIA.Metering.Sml.Streams
         /// <summary>
         /// Gets whether the field starts a sequence (list).
         /// </summary>
-        public bool IsSequence => (firstByte & FieldTypeMasks.TypeMask) == 0x70;
+        public bool IsSequence => (firstByte & FieldTypeMasks.TypeMask) == (byte)FieldType.ListOf;
 
         /// <summary>
         /// Gets the count of data bytes that follow the field.

@@ -36,7 +36,7 @@ namespace SOLSALIA.Metering.Sml.Streams
         {
             if (!Read())    // type is void => end message => no boolean
                 return null;
-            if (typeBytes[0] != 0x42)
+            if (typeBytes[0] != (byte)FieldType.Boolean)
                 throw new UnexpectedSmlType("Expected Boolean");
             return dataBytes[0] != 0x00;
         }
@@ -45,7 +45,7 @@ namespace SOLSALIA.Metering.Sml.Streams
         {
             if (!Read())    // type is void => end message => no boolean
                 throw new UnexpectedSmlType("Found void, expected Boolean");
-            if (typeBytes[0] != 0x42)
+            if (typeBytes[0] != (byte)FieldType.Boolean)
                 throw new UnexpectedSmlType("Expected Boolean");
             return dataBytes[0] != 0x00;
         }
@@ -54,7 +54,7 @@ namespace SOLSALIA.Metering.Sml.Streams
         {
             if (!Read())    // type is void => no value
                 return null;
-            if (typeBytes[0] != 0x62)
+            if (typeBytes[0] != (byte)FieldType.UnsignedInteger8)
                 throw new UnexpectedSmlType("Expected Unsigned8");
             return dataBytes[0];
         }
@@ -63,7 +63,7 @@ namespace SOLSALIA.Metering.Sml.Streams
         {
             if (!Read())    // type is void => shouldn't
                 throw new UnexpectedSmlType("Found void, expected Unsigned8");
-            if (typeBytes[0] != 0x62)
+            if (typeBytes[0] != (byte)FieldType.UnsignedInteger8)
                 throw new UnexpectedSmlType("Expected Unsigned8");
             return dataBytes[0];
         }
@@ -144,7 +144,7 @@ namespace SOLSALIA.Metering.Sml.Streams
         {
             if (!Read())    // type is void => no value
                 return null;
-            if (typeBytes[0] != 0x52)
+            if (typeBytes[0] != (byte)FieldType.SignedInteger8)
                 throw new UnexpectedSmlType("Expected Integer8");
             return (sbyte)dataBytes[0];
         }
@@ -153,7 +153,7 @@ namespace SOLSALIA.Metering.Sml.Streams
         {
             if (!Read())    // type is void => shouldn't
                 throw new UnexpectedSmlType("Found void, expected Integer8");
-            if (typeBytes[0] != 0x52)
+            if (typeBytes[0] != (byte)FieldType.SignedInteger8)
                 throw new UnexpectedSmlType("Expected Integer8");
             return (sbyte)dataBytes[0];
         }
@@ -278,7 +278,7 @@ namespace SOLSALIA.Metering.Sml.Streams
                 return null;
 
             // cover boolean
-            if (typeBytes[0] == 0x42)
+            if (typeBytes[0] == (byte)FieldType.Boolean)
                 return dataBytes[0] != 0x00;
 
             // cover other types
@@ -477,7 +477,7 @@ namespace SOLSALIA.Metering.Sml.Streams
         {
             // check sequence
             int i = stream.ReadByte();
-            if (i == 0x01)
+            if (i == FieldTypeMasks.VoidElement)
                 return 0;
             if ((i & FieldTypeMasks.TypeMask) != (byte)FieldType.ListOf)
                 throw new UnexpectedSmlType("Expected sequence length");

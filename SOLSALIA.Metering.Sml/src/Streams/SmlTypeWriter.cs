@@ -30,7 +30,7 @@ namespace SOLSALIA.Metering.Sml.Streams
         /// </summary>
         public void WriteVoid()
         {
-            stream.WriteByte(0x01);
+            stream.WriteByte(FieldTypeMasks.VoidElement);
         }
 
         /// <summary>
@@ -41,11 +41,11 @@ namespace SOLSALIA.Metering.Sml.Streams
         {
             if (!value.HasValue)
             {
-                stream.WriteByte(0x01);
+                stream.WriteByte(FieldTypeMasks.VoidElement);
                 return;
             }
 
-            stream.WriteByte(0x42);
+            stream.WriteByte((byte)FieldType.Boolean);
             stream.WriteByte((byte)(value.Value ? 1 : 0));
         }
 
@@ -57,11 +57,11 @@ namespace SOLSALIA.Metering.Sml.Streams
         {
             if (!value.HasValue)
             {
-                stream.WriteByte(0x01);
+                stream.WriteByte(FieldTypeMasks.VoidElement);
                 return;
             }
 
-            stream.WriteByte(0x62);
+            stream.WriteByte((byte)FieldType.UnsignedInteger8);
             stream.WriteByte(value.Value);
         }
 
@@ -73,11 +73,11 @@ namespace SOLSALIA.Metering.Sml.Streams
         {
             if (!value.HasValue)
             {
-                stream.WriteByte(0x01);
+                stream.WriteByte(FieldTypeMasks.VoidElement);
                 return;
             }
 
-            stream.WriteByte(0x52);
+            stream.WriteByte((byte)FieldType.SignedInteger8);
             stream.WriteByte((byte)value.Value);
         }
 
@@ -125,7 +125,7 @@ namespace SOLSALIA.Metering.Sml.Streams
         {
             if (string.IsNullOrEmpty(value))
             {
-                stream.WriteByte(0x01);
+                stream.WriteByte(FieldTypeMasks.VoidElement);
                 return;
             }
 
@@ -140,7 +140,7 @@ namespace SOLSALIA.Metering.Sml.Streams
         {
             if (value == null || value.Length == 0)
             {
-                stream.WriteByte(0x01);
+                stream.WriteByte(FieldTypeMasks.VoidElement);
                 return;
             }
 
@@ -155,7 +155,7 @@ namespace SOLSALIA.Metering.Sml.Streams
         {
             if (!value.Valid)
             {
-                stream.WriteByte(0x01);
+                stream.WriteByte(FieldTypeMasks.VoidElement);
                 return;
             }
 
@@ -494,7 +494,7 @@ namespace SOLSALIA.Metering.Sml.Streams
         {
             if (length == 0)
             {
-                stream.WriteByte(0x01);
+                stream.WriteByte(FieldTypeMasks.VoidElement);
                 return;
             }
 
@@ -505,7 +505,7 @@ namespace SOLSALIA.Metering.Sml.Streams
                 int b = (int)((length & 0xF0000000) >> 28);
                 if (i == 0)
                 {
-                    b |= 0x70;
+                    b |= (byte)FieldType.ListOf;
                 }
 
                 if (i <= (countOfbytes - 2))

@@ -25,11 +25,11 @@ namespace SOLSALIA.Metering.Sml.Streams
         {
             if (!value.HasValue)
             {
-                stream.WriteByte(0x01);
+                stream.WriteByte(FieldTypeMasks.VoidElement);
                 return;
             }
 
-            dataBytes[0] = 0x63;
+            dataBytes[0] = (byte)FieldType.UnsignedInteger16;
             IntegerHelper.ToBytes(value.Value, dataBytes, 3);
             stream.Write(dataBytes, 0, 3);
         }
@@ -42,11 +42,11 @@ namespace SOLSALIA.Metering.Sml.Streams
         {
             if (!value.HasValue)
             {
-                stream.WriteByte(0x01);
+                stream.WriteByte(FieldTypeMasks.VoidElement);
                 return;
             }
 
-            dataBytes[0] = 0x65;
+            dataBytes[0] = (byte)FieldType.UnsignedInteger32;
             IntegerHelper.ToBytes(value.Value, dataBytes, 5);
             stream.Write(dataBytes, 0, 5);
         }
@@ -59,11 +59,11 @@ namespace SOLSALIA.Metering.Sml.Streams
         {
             if (!value.HasValue)
             {
-                stream.WriteByte(0x01);
+                stream.WriteByte(FieldTypeMasks.VoidElement);
                 return;
             }
 
-            dataBytes[0] = 0x69;
+            dataBytes[0] = (byte)FieldType.UnsignedInteger64;
             IntegerHelper.ToBytes(value.Value, dataBytes, 9);
             stream.Write(dataBytes, 0, 9);
         }
@@ -76,11 +76,11 @@ namespace SOLSALIA.Metering.Sml.Streams
         {
             if (!value.HasValue)
             {
-                stream.WriteByte(0x01);
+                stream.WriteByte(FieldTypeMasks.VoidElement);
                 return;
             }
 
-            dataBytes[0] = 0x53;
+            dataBytes[0] = (byte)FieldType.SignedInteger16;
             IntegerHelper.ToBytes(value.Value, dataBytes, 3);
             stream.Write(dataBytes, 0, 3);
         }
@@ -93,11 +93,11 @@ namespace SOLSALIA.Metering.Sml.Streams
         {
             if (!value.HasValue)
             {
-                stream.WriteByte(0x01);
+                stream.WriteByte(FieldTypeMasks.VoidElement);
                 return;
             }
 
-            dataBytes[0] = 0x55;
+            dataBytes[0] = (byte)FieldType.SignedInteger32;
             IntegerHelper.ToBytes(value.Value, dataBytes, 5);
             stream.Write(dataBytes, 0, 5);
         }
@@ -110,11 +110,11 @@ namespace SOLSALIA.Metering.Sml.Streams
         {
             if (!value.HasValue)
             {
-                stream.WriteByte(0x01);
+                stream.WriteByte(FieldTypeMasks.VoidElement);
                 return;
             }
 
-            dataBytes[0] = 0x59;
+            dataBytes[0] = (byte)FieldType.SignedInteger64;
             IntegerHelper.ToBytes(value.Value, dataBytes, 9);
             stream.Write(dataBytes, 0, 9);
         }

@@ -26,11 +26,11 @@ namespace SOLSALIA.Metering.Sml.Streams
         {
             if (!value.HasValue)
             {
-                stream.WriteByte(0x01);
+                stream.WriteByte(FieldTypeMasks.VoidElement);
                 return;
             }
 
-            WriteInteger(0x60, dontUseShortFormat ? 2 : IntegerHelper.GetDataByteCount(value.Value), value.Value);
+            WriteInteger((byte)FieldType.UnsignedInteger, dontUseShortFormat ? 2 : IntegerHelper.GetDataByteCount(value.Value), value.Value);
         }
 
         /// <summary>
@@ -41,11 +41,11 @@ namespace SOLSALIA.Metering.Sml.Streams
         {
             if (!value.HasValue)
             {
-                stream.WriteByte(0x01);
+                stream.WriteByte(FieldTypeMasks.VoidElement);
                 return;
             }
 
-            WriteInteger(0x60, IntegerHelper.GetDataByteCount(value.Value), value.Value);
+            WriteInteger((byte)FieldType.UnsignedInteger, IntegerHelper.GetDataByteCount(value.Value), value.Value);
         }
 
         /// <summary>
@@ -56,11 +56,11 @@ namespace SOLSALIA.Metering.Sml.Streams
         {
             if (!value.HasValue)
             {
-                stream.WriteByte(0x01);
+                stream.WriteByte(FieldTypeMasks.VoidElement);
                 return;
             }
 
-            WriteInteger(0x60, IntegerHelper.GetDataByteCount(value.Value), value.Value);
+            WriteInteger((byte)FieldType.UnsignedInteger, IntegerHelper.GetDataByteCount(value.Value), value.Value);
         }
 
         /// <summary>
@@ -71,11 +71,11 @@ namespace SOLSALIA.Metering.Sml.Streams
         {
             if (!value.HasValue)
             {
-                stream.WriteByte(0x01);
+                stream.WriteByte(FieldTypeMasks.VoidElement);
                 return;
             }
 
-            WriteInteger(0x50, IntegerHelper.GetDataByteCount(value.Value), (ulong)value.Value);
+            WriteInteger((byte)FieldType.SignedInteger, IntegerHelper.GetDataByteCount(value.Value), (ulong)value.Value);
         }
 
         /// <summary>
@@ -86,11 +86,11 @@ namespace SOLSALIA.Metering.Sml.Streams
         {
             if (!value.HasValue)
             {
-                stream.WriteByte(0x01);
+                stream.WriteByte(FieldTypeMasks.VoidElement);
                 return;
             }
 
-            WriteInteger(0x50, IntegerHelper.GetDataByteCount(value.Value), (ulong)value.Value);
+            WriteInteger((byte)FieldType.SignedInteger, IntegerHelper.GetDataByteCount(value.Value), (ulong)value.Value);
         }
 
         /// <summary>
@@ -101,11 +101,11 @@ namespace SOLSALIA.Metering.Sml.Streams
         {
             if (!value.HasValue)
             {
-                stream.WriteByte(0x01);
+                stream.WriteByte(FieldTypeMasks.VoidElement);
                 return;
             }
 
-            WriteInteger(0x50, IntegerHelper.GetDataByteCount(value.Value), (ulong)value.Value);
+            WriteInteger((byte)FieldType.SignedInteger, IntegerHelper.GetDataByteCount(value.Value), (ulong)value.Value);
         }
 
         private void WriteInteger(byte type, int byteCount, ulong value)
