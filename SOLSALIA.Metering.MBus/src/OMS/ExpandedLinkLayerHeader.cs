@@ -147,7 +147,7 @@ namespace SOLSALIA.Metering.MBus.OMS
             //// The other devices have the version and type-addresses jammed together
             //// OMS is different in this Regard, but to get a common interface we have toassume it
             Version = (byte)stream.ReadByte();
-            DeviceType = (MBusMedium)(int)stream.ReadByte();
+            DeviceType = (MBusMedium)stream.ReadByte();
 
             temp = new byte[5];
             stream.Read(temp, 0, temp.Length);
@@ -257,7 +257,6 @@ namespace SOLSALIA.Metering.MBus.OMS
                     ks = memStream.ToArray();
                 }
 
-                int index2 = 0;
                 var decoded = new byte[EncryptedData.Length];
                 for (var i = 0; i < EncryptedData.Length; i += 16)
                 {
@@ -272,9 +271,9 @@ namespace SOLSALIA.Metering.MBus.OMS
                     }
 
                     var m2 = new byte[length];
-                    Array.Copy(EncryptedData, index2, m2, 0, length);
+                    Array.Copy(EncryptedData, i, m2, 0, length);
                     var decoded2 = m2.Select((x, j) => (byte)(x ^ ks[j])).ToArray();
-                    Array.Copy(decoded2, 0, decoded, index2, length);
+                    Array.Copy(decoded2, 0, decoded, i, length);
                     byte[] a2 = {
                         0x01,
                         m[0],
@@ -307,8 +306,6 @@ namespace SOLSALIA.Metering.MBus.OMS
                         cryptoStream.FlushFinalBlock();
                         ks = memStream.ToArray();
                     }
-
-                    index2 += 16;
                 }
 
                 return decoded;
