@@ -116,9 +116,9 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
             }
             var result = new List<object>();
             foreach (Message parsedMessage in parsedMessages) {
-                var body1 = parsedMessage.GetProcParameterResponse;
-                if (body1 != null) {
-                    var value = new MeterValue(body1.Tree.Childs, body1.Tree.NameAsObis);
+                var body = parsedMessage.GetProcParameterResponse;
+                if (body != null) {
+                    var value = new MeterValue(body.Tree.Childs, body.Tree.NameAsObis);
                     result.Add(value);
                 }
                 if (parsedMessage.AttentionResponse != null) {

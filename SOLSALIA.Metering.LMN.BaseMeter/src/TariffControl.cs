@@ -33,14 +33,14 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
 					if (timer == null)
 					{
 						timer = new Timer(OnUpdateTimer);
-						timer.Change(UpdateInterval, -1);
+						timer.Change(UpdateInterval, Timeout.Infinite);
 					}
 				}
 				else
 				{
 					if (timer != null)
 					{
-						timer.Change(-1, -1);
+						timer.Change(Timeout.Infinite, Timeout.Infinite);
 						timer = null;
 					}
 				}
@@ -142,7 +142,7 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
 			if (result != ResultCode.Ok)
 				throw new RequestFailedException(RegisterIds.SetTariff, result);
 
-			timer?.Change(UpdateInterval, -1);
+			timer?.Change(UpdateInterval, Timeout.Infinite);
 		}
 
 		void OnUpdateTimer(object state)
@@ -159,9 +159,9 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
 				return;
 			}
 
-			ResultCode c = device.WriteRegisterAsync(RegisterIds.SetTariff, tariffSignalToKeep == true).Result;
+			_ = device.WriteRegisterAsync(RegisterIds.SetTariff, tariffSignalToKeep == true).Result;
 
-			timer?.Change(UpdateInterval, -1);
+			timer?.Change(UpdateInterval, Timeout.Infinite);
 		}
 	}
 }

@@ -52,7 +52,7 @@ namespace SOLSALIA.Metering.LMN.BaseMeter.SymMessages
 				encLength = this.Length - this.BasicMessageLength;
 
 				var encBytes = new byte[encLength];
-				Array.Copy(input, 9, encBytes, 0, input.Length - 25);
+				Array.Copy(input, 9, encBytes, 0, input.Length - this.BasicMessageLength);
 
 				#region input parameter validation
 				if (decKeyFunc == null)
