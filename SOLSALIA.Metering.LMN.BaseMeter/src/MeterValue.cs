@@ -103,9 +103,8 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
 			if (value == null)
 				return null;
 
-			var floatValue = (Double?) value * Math.Pow(10, scalerUnit.Scaler);
-			var result = (Decimal) (Double) floatValue;
-			return result;
+			var floatValue = value * Math.Pow(10, scalerUnit.Scaler);
+			return (Decimal) (Double) floatValue;
 		}
 
 		public CosemScalerUnit ScalerUnit {

@@ -43,7 +43,7 @@ namespace SOLSALIA.Metering.LMN.BaseMeter
 
 		public async Task SetImpulseConstant(ImpulseConstant value)
 		{
-			ResultCode result = await device.WriteRegisterAsync(RegisterIds.ImpulseConstant, (byte)(int)value);
+			ResultCode result = await device.WriteRegisterAsync(RegisterIds.ImpulseConstant, (byte)value);
 
 			if (result != ResultCode.Ok)
 				throw new RequestFailedException(RegisterIds.ImpulseConstant, result);
