@@ -60,7 +60,7 @@ namespace DRATEVEX.BaseMeter.View
 
 	public static class BaseMeterDeviceType
 	{
-		public static DeviceClass dC;
+		public static DeviceClass DeviceClass;
 		public static bool IsBz = true;
 	}
 

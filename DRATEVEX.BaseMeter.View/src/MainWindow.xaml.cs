@@ -102,7 +102,7 @@ namespace DRATEVEX.BaseMeter.View
             }
 
             var deviceClass = DeviceClassUtils.ToDeviceClass((await meter.ReadRegisterAsync(RegisterIds.DeviceClass)).GetAsByte());
-            BaseMeterDeviceType.dC = deviceClass;
+            BaseMeterDeviceType.DeviceClass = deviceClass;
             var filterClass = deviceClass | (productionMode ? DeviceClass.Production : 0)
                 | (meter.Ident.Substring(1, 3) == "DRX" ? DeviceClass.DRATEVEX : 0);
             var rows = new List<RegisterValue>();
