@@ -40,7 +40,7 @@ namespace SOLSALIA.Metering.Sml.ComplexTypes {
 		public ushort CosemClassId {
 			get {
 				if (name == null || name.Length < 9) {
-					return (ushort)0;
+					return 0;
 				}
 				return BitConverter.ToUInt16(new byte[2] { name[7], name[6] }, 0);
 			}
@@ -52,7 +52,7 @@ namespace SOLSALIA.Metering.Sml.ComplexTypes {
 		public byte CosemClassVersion {
 			get {
 				if(name == null || name.Length < 9) {
-					return (byte)0;
+					return 0;
 				}
 				return name[8];
 			}
@@ -77,7 +77,7 @@ namespace SOLSALIA.Metering.Sml.ComplexTypes {
 		/// </summary>
 		/// <param name="name">the node's name</param>
 		public Tree(ObisId name) : this() {
-			NameAsObis = name; ;
+			NameAsObis = name;
 		}
 
 		/// <summary>

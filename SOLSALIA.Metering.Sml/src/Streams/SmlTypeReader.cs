@@ -332,22 +332,22 @@ namespace SOLSALIA.Metering.Sml.Streams
                     return ReadValue();
 
                 case ProcParValueChoice.PeriodEntry:
-                    PeriodEntry value0 = new PeriodEntry();
-                    value0.Read(this);
-                    return value0;
+                    PeriodEntry periodEntry = new PeriodEntry();
+                    periodEntry.Read(this);
+                    return periodEntry;
 
                 case ProcParValueChoice.TupelEntry:
-                    TupelEntry value1 = new TupelEntry();
-                    value1.Read(this);
-                    return value1;
+                    TupelEntry tupelEntry = new TupelEntry();
+                    tupelEntry.Read(this);
+                    return tupelEntry;
 
                 case ProcParValueChoice.Time:
                     return ReadTime();
 
                 case ProcParValueChoice.ListEntry:
-                    ListEntry value2 = new ListEntry();
-                    value2.Read(this);
-                    return value2;
+                    ListEntry listEntry = new ListEntry();
+                    listEntry.Read(this);
+                    return listEntry;
             }
             throw new UnexpectedSmlType("Not a valid SML_ProcParValue choice");
         }
