@@ -235,7 +235,7 @@ namespace SOLSALIA.Metering.MBus
         {
             if (data == null)
             {
-                return (long)0;
+                return 0;
             }
             if (Type != BaseType.Integer)
             {
