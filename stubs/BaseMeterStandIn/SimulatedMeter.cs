@@ -316,6 +316,8 @@ namespace BaseMeterStandIn
         {
             if (frame.Control == HdlcFrame.Snrm)
             {
+                // a message of the old link that is still being processed must not reach the new one
+                processing?.Wait();
                 Connected = true;
                 mode = LinkMode.None;
                 tlsPlain = new MemoryStream();
